@@ -1,0 +1,27 @@
+using System;
+
+namespace Ozeki.Common.SysLog
+{
+    class SysHeader
+    {
+        private DateTime timeStamp;
+        private readonly string hostName;
+
+        public SysHeader(string hostName)
+        {
+            this.hostName = hostName;
+        }
+        public SysHeader(string hostName, DateTime timeStamp)
+            : this(hostName)
+        {
+            this.timeStamp = timeStamp;
+        }
+
+        public override string ToString()
+        {
+            // Month, day and time, then the host, for example "Mar 05 02:07:09 host". Month names
+            // follow the current culture.
+            return string.Format("{0} {1}", timeStamp.ToString("MMM dd hh:mm:ss"), hostName);
+        }
+    }
+}

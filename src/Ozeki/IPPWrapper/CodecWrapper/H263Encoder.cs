@@ -1,0 +1,146 @@
+namespace Ozeki.IPPWrapper.CodecWrapper
+{
+    using System;
+    using System.Runtime.InteropServices;
+    using System.Threading;
+
+    /// <summary>
+    /// Wraps a native H263 encoder; Encode returns null until Init has succeeded with a non-zero
+    /// width and height.
+    /// </summary>
+    internal class H263Encoder : IDisposable
+    {
+        public H263Encoder()
+        {
+            this.instance = NativeAPI.CreateH263Encoder();
+            this.sync = new object();
+        }
+
+        ~H263Encoder()
+        {
+            CleanUp();
+        }
+
+        public void Dispose()
+        {
+            CleanUp();
+            GC.SuppressFinalize(this);
+        }
+
+        private void CleanUp()
+        {
+            // Guards against a second release when Dispose and the finalizer both run.
+            if (Interlocked.Exchange(ref this.cleanedUp, 1) != 0) return;
+
+            if (this.instance != IntPtr.Zero)
+            {
+                NativeAPI.ReleaseH263Encoder(this.instance);
+            }
+        }
+
+        public byte[] Encode(byte[] d)
+        {
+            //pointer access must be synchron
+            lock (this.sync)
+            {
+                if (CurrentHeight == 0 || CurrentWidth == 0) return null;
+                // The input is copied before it is handed to native code, so the native encoder
+                // never works on the caller's array.
+                var encodedData = new byte[d.Length];
+                Array.Copy(d, encodedData, d.Length);
+
+                byte[] data = null;
+                IntPtr ptrCompressedData;
+                int compressedLength;
+
+                var error = NativeAPI.H263Encode(instance, encodedData, encodedData.Length, out ptrCompressedData, out compressedLength);
+
+                if (error == StatusCode.Ok)
+                {
+                    data = new byte[compressedLength];
+                    // The compressed bytes are copied out of native memory before the lock is
+                    // released.
+                    Marshal.Copy(ptrCompressedData, data, 0, compressedLength);
+                }
+
+                return data;
+            }
+        }
+
+        public int CurrentHeight
+        {
+            get;
+            private set;
+        }
+
+        public int CurrentWidth
+        {
+            get;
+            private set;
+        }
+
+        public double FrameRate
+        {
+            get;
+            private set;
+        }
+
+        public double BitsPerPixel
+        {
+            get;
+            private set;
+        }
+
+        /// <summary>
+        /// Does nothing and returns false when the settings equal the current ones. A change of
+        /// settings after the first setup releases and recreates the native instance, because it is
+        /// only initialized once.
+        /// </summary>
+        public bool Init(int width, int height, double frameRate, double bitsPerPixel)
+        {
+            if (CurrentHeight != height || CurrentWidth != width || !this.isInitialized || FrameRate != frameRate || BitsPerPixel != bitsPerPixel)
+            {
+                // If the new native instance fails to initialize, the old size is still reported
+                // while the instance is not ready.
+                if (this.isInitialized)
+                {
+                    NativeAPI.ReleaseH263Encoder(this.instance);
+                    this.instance = NativeAPI.CreateH263Encoder();
+                    if (NativeAPI.H263EncoderInit(this.instance, width, height, frameRate, bitsPerPixel) == StatusCode.Ok)
+                    {
+                        this.CurrentHeight = height;
+                        this.CurrentWidth = width;
+                        this.FrameRate = frameRate;
+                        this.BitsPerPixel = bitsPerPixel;
+                        return true;
+                    }
+                    else
+                    {
+                        return false;
+                    }
+                }
+                else
+                {
+                    if (NativeAPI.H263EncoderInit(this.instance, width, height, frameRate, bitsPerPixel) == StatusCode.Ok)
+                    {
+                        this.isInitialized = true;
+                        this.CurrentHeight = height;
+                        this.CurrentWidth = width;
+                        this.FrameRate = frameRate;
+                        this.BitsPerPixel = bitsPerPixel;
+                        return true;
+                    }
+                }
+            }
+
+            return false;
+        }
+
+
+        private IntPtr instance;
+        private object sync;
+        private int cleanedUp;
+        private int counter;
+        private bool isInitialized;
+    }
+}

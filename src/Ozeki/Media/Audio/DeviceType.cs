@@ -1,0 +1,8 @@
+namespace Ozeki.Media.Audio
+{
+    public enum DeviceType
+    {
+        Playback = 0,
+        Recording = 1
+    }
+}

@@ -1,0 +1,9 @@
+namespace Ozeki.Media.Audio
+{
+    public enum PlaybackState
+    {
+        Playing = 0,
+        Paused = 1,
+        Stopped = 2
+    }
+}

@@ -1,0 +1,7 @@
+namespace Ozeki.Media {
+    public interface IMediaControl
+    {
+        void Start();
+        void Stop();
+    }
+}

@@ -1,0 +1,8 @@
+namespace VELVENIXCommon.Model.Config
+{
+    public enum CallQueueTimeoutBehaviour
+    {
+        TextToSpeech = 0,
+        BlindTransfer = 1
+    }
+}
