@@ -1,4 +1,5 @@
 using System;
+using VELVENIXCommon.Model.Call;
 
 namespace Ozeki.VoIP
 {

@@ -1,6 +1,5 @@
 namespace Ozeki.Media.Session
 {
-    using VoIP.Logger;
     using Ozeki.Common.Logger;
 
     /// <summary>

@@ -1,5 +1,4 @@
 using System.Speech.AudioFormat;
-using Ozeki.VoIP.Media.Speech;
 
 namespace Ozeki.VoIP.Media
 {
