@@ -1,5 +1,5 @@
 using System.IO;
-using Ozeki.VoIP.Media;
+using Ozeki.Media;
 
 namespace VELVENIX
 {
@@ -15,13 +15,13 @@ namespace VELVENIX
                 using (BinaryWriter bw = new BinaryWriter(memoryStream))
                 {
                     // Throws InvalidCastException if the frame's format is not a VideoFormat.
-                    VideoFormat mediaFormat = (VideoFormat)videoData.MediaFormat;
+                    VideoFormat mediaFormat = (VideoFormat)videoData.Format;
                     // The receiver must read width, height, frame rate and timestamp in this
                     // order.
                     bw.Write(mediaFormat.Width);
                     bw.Write(mediaFormat.Height);
-                    bw.Write(mediaFormat.FrameRate);
-                    bw.Write(videoData.TimeStamp);
+                    bw.Write(mediaFormat.MaxFramerate);
+                    bw.Write(videoData.Timestamp);
                     // The frame bytes are written without a length prefix, so they run to the end
                     // of the buffer.
                     bw.Write(videoData.Data);

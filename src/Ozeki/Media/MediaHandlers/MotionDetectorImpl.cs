@@ -55,9 +55,9 @@ namespace Ozeki.Media.MediaHandlers
         {
             get
             {
-                // Before the first frame both sizes are zero, and the double division then gives
+                // Before the first frame the cell count is zero, and the double division then gives
                 // NaN rather than throwing.
-                return (double)_pixelsChanged / (_width * _height);
+                return (double)_pixelsChanged / _pixels;
             }
         }
 

@@ -93,12 +93,12 @@ namespace Ozeki.Media.MediaHandlers {
                 _leftBuffer.Read(leftData, 0, leftData.Length);
                 _rightBuffer.Read(rightData, 0, rightData.Length);
 
-                short[] leftsh = Converters.ToShortArray(leftData);
-                short[] rightsh = Converters.ToShortArray(rightData);
+                short[] leftsh = Ozeki.Common.Converters.ToShortArray(leftData);
+                short[] rightsh = Ozeki.Common.Converters.ToShortArray(rightData);
                 // Both arrays come from buffers of equal length, so the right side is never
                 // shorter than the left.
                 short[] data = Interleave(leftsh, rightsh);
-                byte[] outdata = Converters.ToByteArray(data);
+                byte[] outdata = Ozeki.Common.Converters.ToByteArray(data);
 
                 SendMediaData(new AudioData(_outFormat, outdata, timeStamp));
             }

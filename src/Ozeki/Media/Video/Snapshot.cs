@@ -18,7 +18,8 @@ namespace Ozeki.Media.Video
 	        this.video = video;
             bitmapSourceConverter = new BitmapSourceConverter();
             bitmapConverter = new BitmapConverter();
-            // Only the drawing converter is sized from the frame format here.
+            // Both converters are sized from the frame format.
+            bitmapSourceConverter.Init(video.Format.Width, video.Format.Height);
             bitmapConverter.Init(video.Format.Width, video.Format.Height);
 		}
 

@@ -1,7 +1,7 @@
-namespace Ozeki.VoIP.Media
+namespace Ozeki.Media
 {
     using System;
-    using Ozeki.Media;
+    using Ozeki.Media.Video;
     using System.Collections.Generic;
     using Ozeki.VoIP.RTP.RTPPackets;
 
@@ -28,7 +28,7 @@ namespace Ozeki.VoIP.Media
         /// <summary>
         /// Gets the timestamp of the data.
         /// </summary>      
-        public double TimeStamp { get; protected set; }
+        public double Timestamp { get; protected set; }
 
         /// <summary>
         /// Initiates the inner RTP packet list
@@ -47,12 +47,12 @@ namespace Ozeki.VoIP.Media
     public sealed class AudioData : VoIPMediaData
     {
         /// <summary>
-        /// Gets the media format of the audio data. <see cref="Ozeki.VoIP.Media.AudioFormat"/>
+        /// Gets the media format of the audio data. <see cref="Ozeki.Media.AudioFormat"/>
         /// </summary>
-        public AudioFormat MediaFormat { get; private set; }
+        public AudioFormat Format { get; private set; }
 
         /// <summary>
-        /// Gets the <see cref="Ozeki.VoIP.Media.AudioType"/> of AudioData
+        /// Gets the <see cref="Ozeki.Media.AudioType"/> of AudioData
         /// </summary>
         public AudioType Type { get; private set; }
 
@@ -77,9 +77,9 @@ namespace Ozeki.VoIP.Media
         /// <param name="timeStamp">timestamp of the data</param>
         public AudioData(AudioFormat format, byte[] data, AudioType audioType, double timeStamp = 0)
         {
-            this.MediaFormat = format;
+            this.Format = format;
             this.Data = data;
-            this.TimeStamp = timeStamp;
+            this.Timestamp = timeStamp;
             this.MediaType = MediaType.Audio;
             this.Type = audioType;
         }
@@ -91,9 +91,9 @@ namespace Ozeki.VoIP.Media
     public class VideoData : VoIPMediaData
     {
         /// <summary>
-        /// Gets the media format of the video data.
+        /// Gets or sets the media format of the video data.
         /// </summary>
-        public VideoFormat MediaFormat { get; private set; }
+        public VideoFormat Format { get; set; }
 
         public VideoType Type { get; private set; }
 
@@ -112,11 +112,11 @@ namespace Ozeki.VoIP.Media
 
         public VideoData(VideoFormat format, byte[] data, VideoType type, double timeStamp = 0)
         {
-            this.MediaFormat = format;
+            this.Format = format;
             this.Data = data;
             this.Type = type;
             this.MediaType = MediaType.Video;
-            this.TimeStamp = timeStamp;
+            this.Timestamp = timeStamp;
         }
     }
 
@@ -125,13 +125,27 @@ namespace Ozeki.VoIP.Media
     /// </summary>
     public class VideoFormat
     {
+        /// <summary>
+        /// Set by the constructors from the property values; subclasses set their own.
+        /// </summary>
+        protected int hashCode;
+
+        public VideoType CodecType { get; private set; }
+
+        /// <summary>
+        /// Null when the format does not fix a resolution.
+        /// </summary>
+        public Resolution Resolution { get; private set; }
+
         public int Width { get; private set; }
 
         public int Height { get; private set; }
 
         public int SampleRate { get; private set; }
 
-        public double FrameRate { get; private set; }
+        public double MaxFramerate { get; private set; }
+
+        public int MaxBitrate { get; private set; }
 
         /// <summary>
         /// The sample rate defaults to 90000.
@@ -143,27 +157,83 @@ namespace Ozeki.VoIP.Media
         }
 
         public VideoFormat(int width, int height, int sampleRate, double frameRate)
+            : this(VideoType.Uncompressed, frameRate, new Resolution(width, height), 0)
         {
-            this.Width = width;
-            this.Height = height;
             this.SampleRate = sampleRate;
-            this.FrameRate = frameRate;
         }
 
         /// <summary>
-        /// Compares size, sample rate and frame rate; GetHashCode is not overridden to match.
+        /// A format of the codec with no resolution, frame rate or bitrate fixed.
+        /// </summary>
+        public VideoFormat(VideoType codecType)
+            : this(codecType, 0, null, 0)
+        {
+        }
+
+        public VideoFormat(VideoType codecType, double maxFramerate, Resolution resolution, int maxBitrate)
+        {
+            this.CodecType = codecType;
+            this.MaxFramerate = maxFramerate;
+            this.Resolution = resolution;
+            this.Width = resolution == null ? 0 : resolution.Width;
+            this.Height = resolution == null ? 0 : resolution.Height;
+            this.SampleRate = 90000;
+            this.MaxBitrate = maxBitrate;
+            this.hashCode = string.Format("{0}{1}{2}{3}{4}", CodecType, Width, Height, MaxFramerate, MaxBitrate).GetHashCode();
+        }
+
+        /// <summary>
+        /// True when a stream of this format suits a receiver of the given format: the same codec,
+        /// and the receiver's resolution, frame rate and bitrate either unset or met by this one.
+        /// </summary>
+        public virtual bool Supports(VideoFormat format)
+        {
+            if (format == null || format.CodecType != this.CodecType)
+                return false;
+
+            if (format.Resolution != null && format.Resolution != this.Resolution)
+                return false;
+
+            if (format.MaxFramerate != 0 && format.MaxFramerate < this.MaxFramerate)
+                return false;
+
+            return format.MaxBitrate == 0 || format.MaxBitrate >= this.MaxBitrate;
+        }
+
+        /// <summary>
+        /// Gives a format of the same codec with the given resolution, frame rate and bitrate.
+        /// </summary>
+        public virtual VideoFormat Modify(Resolution resolution, double framerate, int bitrate)
+        {
+            return new VideoFormat(this.CodecType, framerate, resolution, bitrate);
+        }
+
+        /// <summary>
+        /// Compares codec, size, sample rate, frame rate and bitrate.
         /// </summary>
         public override bool Equals(object obj)
         {
             var other = obj as VideoFormat;
             if (other == null) return false;
 
+            if (other.CodecType != this.CodecType) return false;
             if (other.Width != this.Width) return false;
             if (other.Height != this.Height) return false;
             if (other.SampleRate != this.SampleRate) return false;
-            if (other.FrameRate != this.FrameRate) return false;
+            if (other.MaxFramerate != this.MaxFramerate) return false;
+            if (other.MaxBitrate != this.MaxBitrate) return false;
 
             return true;
+        }
+
+        public override int GetHashCode()
+        {
+            return this.hashCode;
+        }
+
+        public override string ToString()
+        {
+            return string.Format("{0} {1}x{2}@{3}FPS Bitrate {4}", CodecType, Width, Height, MaxFramerate, MaxBitrate);
         }
     }
 

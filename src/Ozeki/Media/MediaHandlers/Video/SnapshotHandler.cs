@@ -35,6 +35,7 @@ namespace Ozeki.Media.MediaHandlers.Video
         public Snapshot TakeSnapshot()
         {
 			current = null;
+			resetEvent.Reset();
 
 			// Receiving is switched on only while a snapshot is pending.
 			SetReceiveFormats(new VideoFormat[] { new VideoFormat(VideoType.Uncompressed, 0, null, 0) });

@@ -1,4 +1,6 @@
-namespace Ozeki.Media.Video.Imaging
+using System;
+
+namespace Ozeki.Media.Video
 {
 	/// <summary>
 	/// This class represents a resolution.
@@ -14,6 +16,14 @@ namespace Ozeki.Media.Video.Imaging
 		/// The height of the resolution in pixels.
 		/// </summary>
 		public int Height { get; private set; }
+
+		/// <summary>
+		/// The width divided by the height; 0 for a resolution with no height.
+		/// </summary>
+		public double Ratio
+		{
+			get { return Height == 0 ? 0 : (double)Width / Height; }
+		}
 
 		/// <summary>
 		/// Creates a default resolution.
@@ -49,6 +59,35 @@ namespace Ozeki.Media.Video.Imaging
 				return false;
 			}
 			return resolution.Width == Width && resolution.Height == Height;
+		}
+
+		public override int GetHashCode()
+		{
+			return Width * 65536 + Height;
+		}
+
+		/// <summary>
+		/// Returns whichever of the two resolutions has the pixel count nearest to this one; the
+		/// first on a tie.
+		/// </summary>
+		public Resolution GetClosest(Resolution first, Resolution second)
+		{
+			long pixels = (long)Width * Height;
+			long firstDistance = Math.Abs((long)first.Width * first.Height - pixels);
+			long secondDistance = Math.Abs((long)second.Width * second.Height - pixels);
+			return secondDistance < firstDistance ? second : first;
+		}
+
+		public static bool operator ==(Resolution left, Resolution right)
+		{
+			if (ReferenceEquals(left, null))
+				return ReferenceEquals(right, null);
+			return left.Equals(right);
+		}
+
+		public static bool operator !=(Resolution left, Resolution right)
+		{
+			return !(left == right);
 		}
 
 		/// <summary>
