@@ -87,7 +87,8 @@ namespace Ozeki.Common.Exceptions
         CannotConnectToRemote,
         MustStartServerFirst,
         CannotCreateDirectIPPhoneLine,
-        InvalidTransportInfo
+        InvalidTransportInfo,
+        CodecError
     }
 
 }

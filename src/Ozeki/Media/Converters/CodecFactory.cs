@@ -173,34 +173,19 @@ namespace Ozeki.Media.Converters
 			}
 			// A decoder outputs raw audio, so its wrapper format is replaced by mono 16-bit PCM.
 			// The sample rate comes from the codec type, with 8000 as the fallback. For example,
-			// G726_32 gives 32000 and GSM gives 8000.
+			// G722 gives 16000, and G726_32 and GSM give 8000.
 			if (isDecoder)
 			{
 				int sampleRate = 0;
 				switch (format.AudioCodecType)
 				{
+					case AudioType.G722:
 					case AudioType.Speex_Wideband:
 						sampleRate = 16000;
 						break;
 
 					case AudioType.L16:
 						sampleRate = format.SampleRate;
-						break;
-
-					case AudioType.G726_16:
-						sampleRate = 16000;
-						break;
-
-					case AudioType.G726_24:
-						sampleRate = 24000;
-						break;
-
-					case AudioType.G726_32:
-						sampleRate = 32000;
-						break;
-
-					case AudioType.G726_40:
-						sampleRate = 40000;
 						break;
 
 					case AudioType.Speex_Ultrawideband:

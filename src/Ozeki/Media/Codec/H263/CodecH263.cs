@@ -11,7 +11,6 @@ namespace Ozeki.Media.Codec.H263
     /// </summary>
     public class CodecH263 : BaseH263Codec
     {
-        private ImageResizer imageResizer;
         /// <summary>
         /// Mode 3 is anyadjust, as described in Encode. Nothing in this class changes it, so every
         /// frame is tagged 3.

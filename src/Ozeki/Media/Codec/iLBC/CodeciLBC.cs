@@ -64,7 +64,7 @@ namespace Ozeki.Media.Codec.iLBC
         public byte[] Encode(byte[] data) {
             lock (_encSync) {
                 // Input is 16-bit PCM in bytes, converted to samples before encoding.
-                short[] shortData = Converters.ToShortArray(data);
+                short[] shortData = Ozeki.Common.Converters.ToShortArray(data);
 
                 IntPtr encodedPtr;
                 int length = NativeAPI.ILBCEncode(instance, shortData, out encodedPtr);
@@ -95,7 +95,7 @@ namespace Ozeki.Media.Codec.iLBC
                 if (length > 0) {
                     var decodedData = new short[length];
                     Marshal.Copy(decodedPtr, decodedData, 0, decodedData.Length);
-                    return Converters.ToByteArray(decodedData);
+                    return Ozeki.Common.Converters.ToByteArray(decodedData);
                 }
                 return null;
             }
