@@ -20,7 +20,7 @@ namespace Ozeki.IPPWrapper
         private const int FrameSampleRate = 208, FrameChannelLayout = 216, FrameChannels = 380, FrameChLayout = 448;
         private const int PacketData = 24, PacketSize = 32;
         private const int ContextBitRate = 56, ContextExtradata = 88, ContextTimeBase = 100, ContextWidth = 116, ContextHeight = 120,
-                          ContextPixFmt = 136, ContextSampleRate = 352, ContextSampleFmt = 360;
+                          ContextPixFmt = 136, ContextSampleRate = 352, ContextSampleFmt = 360, ContextFramerate = 712;
 
         internal const int PixFmtYuv420p = 0, PixFmtBgr24 = 3, SampleFmtS16 = 1;
 
@@ -61,6 +61,18 @@ namespace Ozeki.IPPWrapper
             {
                 Dispose();
                 throw new InvalidOperationException("FFmpeg codec cannot be opened");
+            }
+        }
+
+        /// <summary>
+        /// The frame rate the codec knows of the stream; 0 when it knows none.
+        /// </summary>
+        public double FrameRate
+        {
+            get
+            {
+                int num = Marshal.ReadInt32(context, ContextFramerate), den = Marshal.ReadInt32(context, ContextFramerate + 4);
+                return num > 0 && den > 0 ? (double)num / den : 0;
             }
         }
 
@@ -129,15 +141,15 @@ namespace Ozeki.IPPWrapper
         }
 
         /// <summary>
-        /// Encodes a YUV 4:2:0 picture whose planes the callback fills; gives the packets that
+        /// Encodes a picture of 3 bytes per pixel (blue, green, red); gives the packets that
         /// come out.
         /// </summary>
-        public List<byte[]> EncodePicture(int width, int height, Action<IntPtr> fill)
+        public List<byte[]> EncodePicture(int width, int height, byte[] bgr, Scaler scaler)
         {
             Marshal.WriteInt32(frame, FrameWidth, width);
             Marshal.WriteInt32(frame, FrameHeight, height);
             Marshal.WriteInt32(frame, FrameFormat, PixFmtYuv420p);
-            return Encode(fill);
+            return Encode(f => scaler.FromBgr(bgr, width, height, f));
         }
 
         private List<byte[]> Encode(Action<IntPtr> fill)
@@ -200,6 +212,79 @@ namespace Ozeki.IPPWrapper
                 av_frame_free(ref frame);
             if (packet != IntPtr.Zero)
                 av_packet_free(ref packet);
+        }
+    }
+
+    /// <summary>
+    /// Converts pictures between 3 bytes per pixel (blue, green, red) and the planes of a
+    /// libavutil frame, through libswscale.
+    /// </summary>
+    internal sealed class Scaler : IDisposable
+    {
+        private const string SwScale = "libswscale.so.6";
+        private const int Bilinear = 2;
+
+        [DllImport(SwScale)] private static extern IntPtr sws_getCachedContext(IntPtr context, int srcW, int srcH, int srcFormat, int dstW, int dstH, int dstFormat, int flags, IntPtr srcFilter, IntPtr dstFilter, IntPtr param);
+        [DllImport(SwScale)] private static extern int sws_scale(IntPtr context, IntPtr[] src, int[] srcStride, int srcSliceY, int srcSliceH, IntPtr[] dst, int[] dstStride);
+        [DllImport(SwScale)] private static extern void sws_freeContext(IntPtr context);
+
+        private IntPtr context;
+
+        /// <summary>
+        /// Fills the planes of the frame from the picture.
+        /// </summary>
+        public void FromBgr(byte[] bgr, int width, int height, IntPtr frame)
+        {
+            context = sws_getCachedContext(context, width, height, FFmpegCodec.PixFmtBgr24, width, height, Marshal.ReadInt32(frame, FFmpegCodec.FrameFormat), Bilinear, IntPtr.Zero, IntPtr.Zero, IntPtr.Zero);
+            GCHandle pinned = GCHandle.Alloc(bgr, GCHandleType.Pinned);
+            try
+            {
+                sws_scale(context, new[] { pinned.AddrOfPinnedObject() }, new[] { width * 3 }, 0, height, Planes(frame), Strides(frame));
+            }
+            finally
+            {
+                pinned.Free();
+            }
+        }
+
+        /// <summary>
+        /// Gives the picture of the frame.
+        /// </summary>
+        public byte[] ToBgr(IntPtr frame)
+        {
+            int width = Marshal.ReadInt32(frame, FFmpegCodec.FrameWidth), height = Marshal.ReadInt32(frame, FFmpegCodec.FrameHeight);
+            context = sws_getCachedContext(context, width, height, Marshal.ReadInt32(frame, FFmpegCodec.FrameFormat), width, height, FFmpegCodec.PixFmtBgr24, Bilinear, IntPtr.Zero, IntPtr.Zero, IntPtr.Zero);
+            var bgr = new byte[width * height * 3];
+            GCHandle pinned = GCHandle.Alloc(bgr, GCHandleType.Pinned);
+            try
+            {
+                sws_scale(context, Planes(frame), Strides(frame), 0, height, new[] { pinned.AddrOfPinnedObject() }, new[] { width * 3 });
+            }
+            finally
+            {
+                pinned.Free();
+            }
+            return bgr;
+        }
+
+        private static IntPtr[] Planes(IntPtr frame)
+        {
+            var planes = new IntPtr[8];
+            Marshal.Copy(frame, planes, 0, 8);
+            return planes;
+        }
+
+        private static int[] Strides(IntPtr frame)
+        {
+            var strides = new int[8];
+            Marshal.Copy(frame + 64, strides, 0, 8);
+            return strides;
+        }
+
+        public void Dispose()
+        {
+            sws_freeContext(context);
+            context = IntPtr.Zero;
         }
     }
 }

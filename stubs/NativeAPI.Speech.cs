@@ -133,17 +133,16 @@ namespace Ozeki.IPPWrapper
     }
 
     /// <summary>
-    /// A speech codec of fixed frames; Encode and Decode give null for input they cannot code.
-    /// The result is handed out in a native buffer that stays valid until the next call.
+    /// A native buffer that holds the last result handed out; it stays valid until the next.
     /// </summary>
-    internal abstract class SpeechCodec : IDisposable
+    internal sealed class NativeBuffer : IDisposable
     {
         private IntPtr buffer;
         private int bufferSize;
 
-        public abstract byte[] Encode(byte[] pcm);
-        public abstract byte[] Decode(byte[] data);
-
+        /// <summary>
+        /// Copies the result into the buffer; 0 on success, 1 for a null or empty result.
+        /// </summary>
         public int Output(byte[] result, out IntPtr output, out int outputSize)
         {
             output = IntPtr.Zero;
@@ -162,6 +161,29 @@ namespace Ozeki.IPPWrapper
             return 0;
         }
 
+        public void Dispose()
+        {
+            Marshal.FreeHGlobal(buffer);
+            buffer = IntPtr.Zero;
+            bufferSize = 0;
+        }
+    }
+
+    /// <summary>
+    /// A speech codec of fixed frames; Encode and Decode give null for input they cannot code.
+    /// </summary>
+    internal abstract class SpeechCodec : IDisposable
+    {
+        private readonly NativeBuffer buffer = new NativeBuffer();
+
+        public abstract byte[] Encode(byte[] pcm);
+        public abstract byte[] Decode(byte[] data);
+
+        public int Output(byte[] result, out IntPtr output, out int outputSize)
+        {
+            return buffer.Output(result, out output, out outputSize);
+        }
+
         protected static short[] Samples(byte[] pcm)
         {
             var samples = new short[pcm.Length / 2];
@@ -178,9 +200,7 @@ namespace Ozeki.IPPWrapper
 
         public virtual void Dispose()
         {
-            Marshal.FreeHGlobal(buffer);
-            buffer = IntPtr.Zero;
-            bufferSize = 0;
+            buffer.Dispose();
         }
     }
 

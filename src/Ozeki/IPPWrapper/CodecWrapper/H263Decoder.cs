@@ -1,13 +1,15 @@
-namespace Ozeki.IPPWrapper.CodecWrapper
+namespace Ozeki.Media.Codec.H263
 {
     using System;
     using System.Runtime.InteropServices;
     using System.Threading;
+    using Ozeki.IPPWrapper;
+    using Ozeki.Media.Video;
 
     /// <summary>
     /// H263 Decoder
     /// </summary>
-    internal class H263Decoder
+    public class H263Decoder : IVideoDecoder, IDisposable
     {
         private IntPtr ptr;
         private object sync;
@@ -70,6 +72,22 @@ namespace Ozeki.IPPWrapper.CodecWrapper
 
                 return null;
             }
+        }
+
+        /// <summary>
+        /// Decodes an H.263 or H.263+ frame into an uncompressed frame; other codecs give null.
+        /// </summary>
+        public VideoData Decode(VideoData data)
+        {
+            if (data.Format.CodecType != VideoType.H263 && data.Format.CodecType != VideoType.H263_plus)
+                return null;
+
+            byte[] decoded = Decode(data.Data);
+            if (decoded == null)
+                return null;
+
+            return new VideoData(new VideoFormat(VideoType.Uncompressed, CurrentFrameRate,
+                new Resolution(CurrentWidth, CurrentHeight), 0), decoded, data.Timestamp);
         }
 
         private bool Init(byte[] data)

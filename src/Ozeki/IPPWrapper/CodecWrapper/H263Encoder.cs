@@ -1,19 +1,49 @@
-namespace Ozeki.IPPWrapper.CodecWrapper
+namespace Ozeki.Media.Codec.H263
 {
     using System;
     using System.Runtime.InteropServices;
     using System.Threading;
+    using Ozeki.IPPWrapper;
+    using Ozeki.Media.Video;
 
     /// <summary>
     /// Wraps a native H263 encoder; Encode returns null until Init has succeeded with a non-zero
     /// width and height.
     /// </summary>
-    internal class H263Encoder : IDisposable
+    public class H263Encoder : IVideoEncoder, IDisposable
     {
         public H263Encoder()
+            : this(VideoType.H263)
         {
+        }
+
+        /// <param name="videoType">H263 or H263_plus, the codec type of the encoded frames.</param>
+        public H263Encoder(VideoType videoType)
+        {
+            this.videoType = videoType;
             this.instance = NativeAPI.CreateH263Encoder();
             this.sync = new object();
+        }
+
+        /// <summary>
+        /// Encodes an uncompressed frame; the encoder follows the frame's size, at medium quality
+        /// unless Init set another.
+        /// </summary>
+        public VideoData Encode(VideoData data)
+        {
+            if (data.Format.CodecType != VideoType.Uncompressed)
+                return null;
+
+            double frameRate = data.Format.MaxFramerate > 0 ? data.Format.MaxFramerate : 30;
+            double bitsPerPixel = this.isInitialized ? BitsPerPixel : VideoQualityConverter.ConvertToBitsPerPixel(VideoQuality.Medium);
+            if (data.Format.Width != CurrentWidth || data.Format.Height != CurrentHeight || !this.isInitialized)
+                Init(data.Format.Width, data.Format.Height, frameRate, bitsPerPixel);
+
+            byte[] encoded = Encode(data.Data);
+            if (encoded == null)
+                return null;
+
+            return new VideoData(new VideoFormat(this.videoType, FrameRate, new Resolution(CurrentWidth, CurrentHeight), 0), encoded, this.videoType, data.Timestamp);
         }
 
         ~H263Encoder()
@@ -138,6 +168,7 @@ namespace Ozeki.IPPWrapper.CodecWrapper
 
 
         private IntPtr instance;
+        private readonly VideoType videoType;
         private object sync;
         private int cleanedUp;
         private int counter;

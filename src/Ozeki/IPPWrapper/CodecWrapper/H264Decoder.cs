@@ -1,16 +1,18 @@
-namespace Ozeki.IPPWrapper.CodecWrapper
+namespace Ozeki.Media.Codec.H264
 {
     using System;
     using System.Text;
     using System.Threading;
+    using Ozeki.IPPWrapper;
     using Ozeki.IPPWrapper.Util;
+    using Ozeki.Media.Video;
     using System.Runtime.InteropServices;
     using System.IO;
 
     /// <summary>
     /// H264 Decoder
     /// </summary>
-    internal class H264Decoder : IDisposable
+    public class H264Decoder : IVideoDecoder, IDisposable
     {
         public int CurrentWidth
         {
@@ -177,6 +179,51 @@ namespace Ozeki.IPPWrapper.CodecWrapper
         /// <summary>
         /// Initializes the decoder
         /// </summary>
+        /// <summary>
+        /// Decodes an H.264 access unit in Annex B form, NAL unit by NAL unit, into the
+        /// uncompressed frame it holds; other codecs, and units that give no picture, give null.
+        /// </summary>
+        public VideoData Decode(VideoData data)
+        {
+            if (data.Format.CodecType != VideoType.H264)
+                return null;
+
+            byte[] decoded = null;
+            byte[] stream = data.Data;
+            for (int startCode = StartCodeAt(stream, 0); startCode < stream.Length;)
+            {
+                int nalStart = startCode + 3;
+                int next = StartCodeAt(stream, nalStart);
+                int end = next;
+                // A four-byte start code's first 00 belongs to neither unit.
+                while (next < stream.Length && end > nalStart && stream[end - 1] == 0)
+                    end--;
+                var nal = new byte[end - nalStart];
+                Array.Copy(stream, nalStart, nal, 0, nal.Length);
+                decoded = Decode(nal) ?? decoded;
+                startCode = next;
+            }
+            if (decoded == null)
+                return null;
+
+            return new VideoData(new VideoFormat(VideoType.Uncompressed, CurrentFramerate,
+                new Resolution(CurrentWidth, CurrentHeight), 0), decoded, data.Timestamp);
+        }
+
+        /// <summary>
+        /// The index of the next 00 00 01 start code at or after from; the length when there
+        /// is none.
+        /// </summary>
+        private static int StartCodeAt(byte[] stream, int from)
+        {
+            for (int i = from; i + 2 < stream.Length; i++)
+            {
+                if (stream[i] == 0 && stream[i + 1] == 0 && stream[i + 2] == 1)
+                    return i;
+            }
+            return stream.Length;
+        }
+
         private void Init()
         {
             // The setup buffer is start code, SPS, start code, PPS, with SPS first.

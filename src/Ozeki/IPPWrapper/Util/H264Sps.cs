@@ -245,12 +245,12 @@ namespace Ozeki.IPPWrapper.Util
             uint timing_info_present_flag = reader.ReadUnsignedBits(1);
             if (timing_info_present_flag == 1)
             {
-                timeScale = reader.ReadUnsignedBits(32);
                 numUnitsInTick = reader.ReadUnsignedBits(32);
-                // FrameRate is the second 32-bit value divided by the first. For example, 1001
-                // then 60000 gives about 59.94. A zero first value gives infinity or NaN, not an
-                // exception.
-                FrameRate = (double)numUnitsInTick / (double)timeScale;
+                timeScale = reader.ReadUnsignedBits(32);
+                // A frame lasts two ticks, so the frame rate is time_scale / (2 × num_units_in_tick).
+                // For example, 1001 then 60000 gives about 29.97. A zero first value gives infinity
+                // or NaN, not an exception.
+                FrameRate = timeScale / (2.0 * numUnitsInTick);
                 FixedFrameRate = reader.ReadUnsignedBits(1) == 1;
             }
         }

@@ -129,7 +129,7 @@ namespace Ozeki.Media.Codec.H264
         }
         
         /// <summary>
-        /// Non-H264 formats pass once the base check does; for H264 a zero level or NotSet profile
+        /// Non-H264 formats pass once the base check does; for H264 a zero level or Unknown profile
         /// counts as unspecified, otherwise both must be at least this format's.
         /// </summary>
         public override bool Supports(VideoFormat format)
@@ -145,7 +145,7 @@ namespace Ozeki.Media.Codec.H264
             if (h264Format.Level != 0 && h264Format.Level < this.Level)
                 return false;
 
-            if(h264Format.Profile != H264Profile.NotSet && h264Format.Profile < this.Profile)
+            if(h264Format.Profile != H264Profile.Unknown && h264Format.Profile < this.Profile)
                 return false;
 
             return true;

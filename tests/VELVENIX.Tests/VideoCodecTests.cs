@@ -1,0 +1,193 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using Ozeki.Common.Exceptions;
+using Ozeki.IPPWrapper.Util;
+using Ozeki.Media;
+using Ozeki.Media.Codec.H263;
+using Ozeki.Media.Codec.H264;
+using Ozeki.Media.Video;
+using Xunit;
+
+namespace VELVENIX.Tests
+{
+    public class VideoCodecTests
+    {
+        /// <summary>
+        /// A picture of soft gradients, 3 bytes per pixel.
+        /// </summary>
+        internal static byte[] Picture(int width, int height)
+        {
+            return MediaCoreTests.Frame(width, height, (x, y) => (byte)(x * 200 / width + y * 50 / height)).Data;
+        }
+
+        internal static double MeanDifference(byte[] a, byte[] b)
+        {
+            Assert.Equal(a.Length, b.Length);
+            double sum = 0;
+            for (int i = 0; i < a.Length; i++)
+                sum += Math.Abs(a[i] - b[i]);
+            return sum / a.Length;
+        }
+
+        /// <summary>
+        /// The NAL units of an Annex B stream, without their start codes.
+        /// </summary>
+        internal static List<byte[]> NalUnits(byte[] stream)
+        {
+            var starts = new List<int>();
+            for (int i = 0; i + 2 < stream.Length; i++)
+                if (stream[i] == 0 && stream[i + 1] == 0 && stream[i + 2] == 1)
+                    starts.Add(i + 3);
+            var units = new List<byte[]>();
+            for (int n = 0; n < starts.Count; n++)
+            {
+                int end = n + 1 < starts.Count ? starts[n + 1] - 3 : stream.Length;
+                while (n + 1 < starts.Count && stream[end - 1] == 0) end--;
+                units.Add(stream.Skip(starts[n]).Take(end - starts[n]).ToArray());
+            }
+            return units;
+        }
+
+        private static void Run(string program, string arguments)
+        {
+            using (Process process = Process.Start(new ProcessStartInfo(program, arguments) { UseShellExecute = false }))
+            {
+                process.WaitForExit();
+                Assert.Equal(0, process.ExitCode);
+            }
+        }
+
+        [Fact]
+        public void CodecH264EncodesAnnexBAndDecodesBack()
+        {
+            using (var codec = new CodecH264())
+            {
+                Assert.True(codec.SetEncoderConfig(320, 240, 25, 0.2));
+                byte[] picture = Picture(320, 240);
+                byte[] encoded = codec.Encode(picture);
+                Assert.Equal(new byte[] { 0, 0, 0, 1 }, encoded.Take(4).ToArray());
+
+                List<byte[]> units = NalUnits(encoded);
+                var sps = new H264Sps(units.First(u => (u[0] & 31) == 7));
+                Assert.Equal(320u, sps.Width);
+                Assert.Equal(240u, sps.Height);
+                Assert.Equal(66u, sps.ProfileIdc);
+                Assert.Equal(25, sps.FrameRate, 3);
+
+                byte[] decoded = null;
+                foreach (byte[] unit in units)
+                    decoded = codec.Decode(unit) ?? decoded;
+                Assert.True(MeanDifference(picture, decoded) < 8);
+                Assert.Equal(320, codec.GetDecoderConfig().Width);
+            }
+        }
+
+        [Fact]
+        public void CodecH263PutsModeByteAndDecodesBack()
+        {
+            using (var codec = new CodecH263())
+            {
+                Assert.True(codec.SetEncoderConfig(176, 144, 15, 0.5));
+                byte[] picture = Picture(176, 144);
+                byte[] encoded = codec.Encode(picture);
+                Assert.Equal(3, encoded[0]);
+                Assert.Equal(0, encoded[1]);
+                Assert.Equal(0, encoded[2]);
+
+                byte[] decoded = codec.Decode(encoded);
+                Assert.True(MeanDifference(picture, decoded) < 10);
+                Assert.Equal(144, codec.GetDecoderConfig().Height);
+            }
+        }
+
+        [Fact]
+        public void H264EncoderAndMpeg4DecoderWorkOnVideoData()
+        {
+            using (var encoder = new H264Encoder())
+            {
+                VideoData raw = MediaCoreTests.Frame(160, 120, (x, y) => (byte)x);
+                VideoData encoded = encoder.Encode(raw);
+                Assert.Equal(VideoType.H264, encoded.Format.CodecType);
+                Assert.Equal(new Resolution(160, 120), encoded.Format.Resolution);
+                Assert.Contains(NalUnits(encoded.Data), u => (u[0] & 31) == 5);
+                Assert.Null(encoder.Encode(encoded));
+
+                using (var decoder = new H264Decoder())
+                    Assert.True(MeanDifference(raw.Data, decoder.Decode(encoded).Data) < 8);
+            }
+
+            string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".m4v");
+            Run("ffmpeg", "-v error -f lavfi -i testsrc=size=160x120:rate=10 -frames:v 3 -c:v mpeg4 -f m4v " + file);
+            byte[] stream = File.ReadAllBytes(file);
+            var frames = new List<int>();
+            for (int i = 0; i + 3 < stream.Length; i++)
+                if (stream[i] == 0 && stream[i + 1] == 0 && stream[i + 2] == 1 && stream[i + 3] == 0xB6)
+                    frames.Add(i);
+            Assert.Equal(3, frames.Count);
+            frames[0] = 0;
+            frames.Add(stream.Length);
+
+            var format = new VideoFormat(VideoType.MPEG4, 10, new Resolution(160, 120), 0);
+            using (var decoder = new MPEG4Decoder())
+            {
+                for (int n = 0; n < 3; n++)
+                {
+                    VideoData picture = decoder.Decode(new VideoData(format, stream.Skip(frames[n]).Take(frames[n + 1] - frames[n]).ToArray(), n));
+                    Assert.Equal(VideoType.Uncompressed, picture.Format.CodecType);
+                    Assert.Equal(160 * 120 * 3, picture.Data.Length);
+                    Assert.Equal(n, picture.Timestamp);
+                }
+            }
+        }
+
+        [Fact]
+        public void H264FormatsFollowTheLevel()
+        {
+            List<VideoFormat> formats = H264VideoFormat.GetSupportedVideoFormats(H264Profile.Baseline, 30, 0, 0, 0, VideoQuality.Medium);
+            var cif = (H264VideoFormat)formats.Single(f => f.Resolution == new Resolution(352, 288));
+            Assert.Equal(40500.0 / 396, cif.MaxFramerate, 6);
+            Assert.Equal(10000000, cif.MaxBitrate);
+            Assert.DoesNotContain(formats, f => f.Width == 1920);
+            Assert.True(cif.Supports(new H264VideoFormat(H264Profile.Main, 31, 0, 0, VideoQuality.Medium, null)));
+            Assert.False(cif.Supports(new H264VideoFormat(H264Profile.Baseline, 20, 0, 0, VideoQuality.Medium, null)));
+            Assert.Equal(VideoType.H264, H264VideoFormat.GetSupportedVideoFormats(H264Profile.Baseline, 5, 0, 0, 0, VideoQuality.Low).Single().CodecType);
+            Assert.Equal(H264Profile.Baseline, H264ProfileEx.FromHexProfileId("42"));
+            Assert.Equal(H264Profile.High, H264ProfileEx.FromHexProfileId("64"));
+        }
+
+        [Fact]
+        public void AVReaderReadsVideoAndAudioToTheEnd()
+        {
+            string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".avi");
+            Run("ffmpeg", "-v error -f lavfi -i testsrc=size=160x120:rate=10 -f lavfi -i sine=frequency=1000:sample_rate=8000 -t 1 -c:v mpeg4 -c:a pcm_s16le " + file);
+            using (var reader = new AVReader(file))
+            {
+                Assert.Equal(new AudioFormat(8000, 1, 16, AudioType.PCM), reader.AudioFormat);
+                Assert.Equal(new Resolution(160, 120), reader.VideoFormat.Resolution);
+                Assert.Equal(10, reader.VideoFormat.MaxFramerate);
+
+                var stamps = new List<double>();
+                double stamp;
+                byte[] picture;
+                while ((picture = reader.GetNextVideoData(out stamp)) != null)
+                {
+                    Assert.Equal(160 * 120 * 3, picture.Length);
+                    stamps.Add(stamp);
+                }
+                Assert.Equal(10, stamps.Count);
+                Assert.Equal(0.9, stamps[9], 6);
+
+                int audioBytes = 0;
+                byte[] audio;
+                while ((audio = reader.GetNextAudioData()) != null)
+                    audioBytes += audio.Length;
+                Assert.Equal(16000, audioBytes);
+            }
+            var missing = Assert.Throws<MediaException>(() => new AVReader(file + ".none"));
+            Assert.Equal(20017, missing.ErrorCode);
+        }
+    }
+}
