@@ -45,8 +45,15 @@ namespace Ozeki.IPPWrapper
         [DllImport(AvUtil)] private static extern void av_channel_layout_default(IntPtr layout, int channels);
         [DllImport(AvUtil)] private static extern IntPtr av_malloc(UIntPtr size);
 
+        [DllImport(AvUtil)] private static extern void av_log_set_level(int level);
+
         private IntPtr context;
         private IntPtr frame = av_frame_alloc();
+
+        static FFmpegCodec()
+        {
+            av_log_set_level(16);
+        }
         private IntPtr packet = av_packet_alloc();
         private long pts;
 

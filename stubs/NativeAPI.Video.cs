@@ -113,9 +113,13 @@ namespace Ozeki.IPPWrapper
             return Get<VideoEncoder>(instance).Init("libx264", info.Width, info.Height, info.FrameRate, (int)bitrate, options);
         }
 
+        /// <summary>
+        /// Every NAL unit of the stream comes behind a four-byte start code, as the callers split
+        /// it.
+        /// </summary>
         public static StatusCode H264Encode(IntPtr instance, byte[] data, int length, out IntPtr output, out int outputSize)
         {
-            return Get<VideoEncoder>(instance).Encode(data, out output, out outputSize);
+            return Get<VideoEncoder>(instance).Encode(data, out output, out outputSize, true);
         }
 
         public static void ReleaseH264Encoder(IntPtr instance)
@@ -260,7 +264,7 @@ namespace Ozeki.IPPWrapper
             }
         }
 
-        public StatusCode Encode(byte[] bgr, out IntPtr data, out int size)
+        public StatusCode Encode(byte[] bgr, out IntPtr data, out int size, bool longStartCodes = false)
         {
             data = IntPtr.Zero;
             size = 0;
@@ -268,7 +272,14 @@ namespace Ozeki.IPPWrapper
                 return Status.Error;
             var encoded = new List<byte>();
             foreach (byte[] packet in codec.EncodePicture(width, height, bgr, scaler))
-                encoded.AddRange(packet);
+            {
+                for (int i = 0; i < packet.Length; i++)
+                {
+                    if (longStartCodes && i + 2 < packet.Length && packet[i] == 0 && packet[i + 1] == 0 && packet[i + 2] == 1 && (i == 0 || packet[i - 1] != 0))
+                        encoded.Add(0);
+                    encoded.Add(packet[i]);
+                }
+            }
             return (StatusCode)output.Output(encoded.ToArray(), out data, out size);
         }
 

@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Reflection;
 using Xunit;
 
 namespace VELVENIX.Tests
@@ -16,6 +17,19 @@ namespace VELVENIX.Tests
                 Assert.True(process.WaitForExit(60000));
                 Assert.Equal(0, process.ExitCode);
             }
+        }
+
+        [Fact]
+        public void ExamplePrintsWhatEachReceiverGot()
+        {
+            TextWriter original = Console.Out;
+            var output = new StringWriter();
+            Console.SetOut(output);
+            try { Assembly.Load("ToneExample").EntryPoint.Invoke(null, null); }
+            finally { Console.SetOut(original); }
+
+            Assert.Contains("receiver of PCM 16000 Hz 1 ch 16 bit 20 ms: 50 frames, 32000 bytes", output.ToString());
+            Assert.Contains("receiver of PCMU 8000 Hz 1 ch 16 bit 20 ms: 50 frames, 8000 bytes", output.ToString());
         }
     }
 }

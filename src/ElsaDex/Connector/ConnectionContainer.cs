@@ -3,6 +3,7 @@ namespace ElsaDex.Connector {
     using System.Collections.Generic;
     using Ozeki.Common.Logger;
     using Ozeki.Media.MediaHandlers;
+    using Ozeki.Media.Connector;
 
     /// <summary>
     /// Process-wide registry of media routes. Audio to an ordinary receiver goes through one mixer

@@ -9,6 +9,11 @@ namespace ElsaDex.Connector {
     using Ozeki.Media;
     using Ozeki.Media.MediaHandlers;
     using ElsaDex.Converters;
+    using Ozeki.Media.Connector;
+    using Ozeki.Media.Video;
+    using VideoDecoderCache = Ozeki.Media.Converters.VideoDecoderCache;
+    using VideoConverterCache = Ozeki.Media.Converters.VideoConverterCache;
+    using VideoEncoderCache = Ozeki.Media.Converters.VideoEncoderCache;
     using Ozeki.VoIP.Media;
     using Ozeki.Media.Codec.H264;
     using Ozeki.Media.Codec.H263;
@@ -47,12 +52,12 @@ namespace ElsaDex.Connector {
         public override bool AddReceiver(IVideoReceiver receiver) {
             // A receiver that changes its supported formats triggers a new target selection.
             // RemoveReceiver drops this subscription again.
-            receiver.SupportedFormatChanged += ReceiverOnSupportedFormatChanged;
+            receiver.ReceiveFormatsChanged += ReceiverOnSupportedFormatChanged;
             return base.AddReceiver(receiver);
         }
 
         public override bool RemoveReceiver(IVideoReceiver receiver) {
-            receiver.SupportedFormatChanged -= ReceiverOnSupportedFormatChanged;
+            receiver.ReceiveFormatsChanged -= ReceiverOnSupportedFormatChanged;
             return base.RemoveReceiver(receiver);
         }
 
@@ -67,7 +72,7 @@ namespace ElsaDex.Connector {
                 return;
             }
 
-            VideoFormatSelector selector = new VideoFormatSelector(this.mediaReceivers);
+            Ozeki.Connector.VideoFormatSelector selector = new Ozeki.Connector.VideoFormatSelector(this.mediaReceivers);
             this.receiverFormats = selector.GetReceiverFormats(this.mediaSender.GetType().Name, this.currentSourceFormat);
 
             StringBuilder stringBuilder = new StringBuilder(100);
@@ -253,11 +258,11 @@ namespace ElsaDex.Connector {
                 return false;
             }
 
-            if (mediaReceiver.SupportedFormats == null) {
+            if (mediaReceiver.ReceiveFormats == null) {
                 return false;
             }
 
-            if (mediaReceiver.SupportedFormats.Count == 0) {
+            if (mediaReceiver.ReceiveFormats.Count == 0) {
                 return false;
             }
 

@@ -7,6 +7,8 @@ using Ozeki.VoIP;
 using Ozeki.VoIP.Media;
 using Ozeki.Media;
 using Ozeki.Media.MediaHandlers;
+using Ozeki.Media.Codec.H264;
+using Ozeki.Media.Video;
 using Ozeki.Common.Concurrent;
 
 namespace ElsaDex.Connector
@@ -37,12 +39,12 @@ namespace ElsaDex.Connector
             {
                 IVideoReceiver receiver = videoReceiver;
                 // Receivers without formats get no entry in the result at all.
-                if (receiver.SupportedFormats == null || receiver.SupportedFormats.Count == 0)
+                if (receiver.ReceiveFormats == null || receiver.ReceiveFormats.Count == 0)
                 {
                     continue;
                 }
 
-                List<VideoFormat> orderedFormatsOfReceiver = new List<VideoFormat>(receiver.SupportedFormats);
+                List<VideoFormat> orderedFormatsOfReceiver = new List<VideoFormat>(receiver.ReceiveFormats);
                 orderedFormatsOfReceiver.Sort(SupportedFormatsComparison);
 
                 bool isSupportedDirect = false;
@@ -112,7 +114,7 @@ namespace ElsaDex.Connector
             var oldH264format = destFormat as H264VideoFormat;
             if (oldH264format != null)
             {
-                var bitrateFromQuality = Ozeki.VoIP.Media.VideoQualityConverter.ConvertToBitrate(
+                var bitrateFromQuality = Ozeki.Media.Video.VideoQualityConverter.ConvertToBitrate(
                     oldH264format.Quality, resolution.Width, resolution.Height, framerate);
                 // The quality-derived bitrate can only lower the cap, never raise it.
                 if (bitrateFromQuality < bitrate)

@@ -4,6 +4,7 @@ namespace ElsaDex.Converters {
     using Ozeki.Common;
     using Ozeki.Media;
     using Ozeki.Media.Codec;
+    using Ozeki.Media.Audio;
 
     /// <summary>
     /// Adapts an ICodec to both encoder and decoder interfaces. The stored format is stamped on

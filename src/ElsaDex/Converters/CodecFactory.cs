@@ -1,6 +1,8 @@
 namespace ElsaDex.Converters {
     using Ozeki.Media;
     using Ozeki.Media.Codec;
+    using Ozeki.Media.Audio;
+    using Ozeki.Media.Video;
     using Ozeki.Media.Codec.G723;
     using Ozeki.Media.Codec.G726;
     using Ozeki.Media.Codec.G728;
@@ -12,7 +14,6 @@ namespace ElsaDex.Converters {
     using Ozeki.Media.Codec.Speex;
     using Ozeki.Media.Codec.G722;
     using Ozeki.Media.Codec.L16;
-    using Ozeki.VoIP.Media;
 
     /// <summary>
     /// Maps media formats to codec instances. Null means no codec is available for that format.

@@ -3,6 +3,8 @@ using System.Collections.Generic;
 
 using Ozeki.Media;
 using Ozeki.Media.MediaHandlers;
+using Ozeki.Media.Codec.H264;
+using Ozeki.Media.Video;
 using Ozeki.VoIP.Media;
 using Ozeki.Common.Logger;
 using Ozeki.Common.Concurrent;
@@ -44,13 +46,13 @@ namespace Ozeki.Connector
             LogManager.LogWithCode(logger, 56031, new object[]{ sourceHandlerName, sourceFormat.ToString() });
             foreach (IVideoReceiver receiver in videoReceivers)
             {
-                if (receiver.SupportedFormats == null || receiver.SupportedFormats.Count == 0)
+                if (receiver.ReceiveFormats == null || receiver.ReceiveFormats.Count == 0)
                 {
                     LogManager.LogWithCode(logger, 56032, new object[]{ receiver.GetType().Name });
                     continue;
                 }
 
-                List<VideoFormat> sortedFormats = new List<VideoFormat>(receiver.SupportedFormats);
+                List<VideoFormat> sortedFormats = new List<VideoFormat>(receiver.ReceiveFormats);
                 // Sorting puts the preferred formats first, so GetOptimalFormats favours earlier
                 // entries when counts tie.
                 sortedFormats.Sort(SupportedFormatsComparison);

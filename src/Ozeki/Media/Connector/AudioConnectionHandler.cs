@@ -71,16 +71,13 @@ namespace Ozeki.Media.Connector
 
                 if (hasNativeReceiveFormat)
                 {
-                    // The cache is replaced rather than extended, so forms built for earlier
-                    // receivers, including the original packet, are no longer offered to later
-                    // receivers.
-                    audioDataCache = new List<AudioData>();
+                    // The cache is extended, so the forms built for this receiver are offered to
+                    // the later receivers too.
                     AudioData audioToSend = ConvertAudio(data, audioDataCache, mediaReceiver);
                     if (audioToSend == null)
                     {
-                        // Leaves the whole loop, not just this receiver, so receivers after one
-                        // whose conversion fails get nothing for this packet.
-                        return;
+                        // Only this receiver gets nothing for this packet.
+                        continue;
                     }
 
                     mediaReceiver.OnDataReceived(sender, audioToSend);

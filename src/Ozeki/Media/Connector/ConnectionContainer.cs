@@ -94,25 +94,21 @@ namespace Ozeki.Media.Connector
                     return false;
                 
                 // A mixer whose last sender leaves is removed and disposed. The receiver's next
-                // Connect then builds a fresh mixer.
+                // Connect then builds a fresh mixer. The sender was linked to the mixer, and
+                // unlinking it from the mixer removes the link.
                 if (receiveMixers.ContainsKey(receiver))
                 {
                     var receiveMixer = receiveMixers[receiver];
+                    bool connected = receiveMixer.IsConnected(sender);
                     if (receiveMixer.Disconnect(sender) == 0)
                     {
                         receiveMixers.Remove(receiver);
                         receiveMixer.Dispose();
                     }
+                    return connected;
                 }
 
-                // This check repeats the one above with no change to the dictionary in between, so
-                // it always finds the key here.
-                if (!audioConnectionHandlers.ContainsKey(sender))
-                    return false;
-
                 var connHandler = audioConnectionHandlers[sender];
-                // On the mixer path the handler holds the mixer, not this receiver, so this
-                // removal can return false and the mixer stays registered with the handler.
                 bool retVal = connHandler.RemoveReceiver(receiver);
                 // The handler is dropped only once no receiver is left, so the sender is
                 // unsubscribed exactly when it becomes unused.

@@ -1,9 +1,9 @@
 using Ozeki.Common.Exceptions;
 using Ozeki.Media.Audio.Waveform.Formats;
 
-namespace Ozeki.VoIP.Media
+namespace Ozeki.Media.Audio
 {
-    internal static class VoIPAudioFormatExtensions
+    internal static class WaveFormatEx
     {
         /// <summary>
         /// Throws MediaException 0x4E18 on null; otherwise copies the sample rate, bit rate and

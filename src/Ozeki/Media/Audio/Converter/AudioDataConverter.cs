@@ -11,7 +11,7 @@ namespace Ozeki.Media.Audio.Converter
     /// Converts whole byte arrays through one ACM stream, feeding the codec in pieces no larger
     /// than its source buffer.
     /// </summary>
-    internal class AudioDataConverter : IDisposable
+    internal class AudioDataConverter : IAudioDataConverter
     {
         #region Private Members
         private readonly ACMStream converter;
