@@ -77,8 +77,11 @@ namespace VELVENIX.Tests
                 var sender = new TestAudioSender();
                 var format16 = new AudioFormat(16000, 1, 16);
                 var receiver = new TestAudioReceiver(format16);
+                var sameFormat = new TestAudioReceiver(Pcm8);
                 connector.Connect(sender, receiver);
+                connector.Connect(sender, sameFormat);
                 SendTone(sender, Pcm8, CodecTests.Tone(8000, 400));
+                Assert.Equal(20, sameFormat.Received.Count);
 
                 Assert.All(receiver.Received, d => Assert.Equal(format16, d.Format));
                 byte[] pcm = receiver.All();
@@ -115,6 +118,23 @@ namespace VELVENIX.Tests
                 Assert.Equal(3200, pcm.Length);
                 Assert.True(CodecTests.Measure(pcm, 8000).Item1 > 0.8);
             }
+        }
+
+        [Fact]
+        public void HandlerSkipsOnlyAReceiverItCannotServe()
+        {
+            var sender = new TestAudioSender();
+            var noEncoder = new TestAudioReceiver(new AudioFormat(8000, 1, 16, 20, AudioType.telephone_event, 0));
+            var pcmu = new TestAudioReceiver(new AudioFormat(8000, 1, 16, 20, AudioType.PCMU, 0));
+            using (var handler = new AudioConnectionHandler(sender))
+            {
+                Assert.True(handler.AddReceiver(noEncoder));
+                Assert.True(handler.AddReceiver(pcmu));
+                Assert.False(handler.AddReceiver(pcmu));
+                sender.Send(new AudioData(Pcm8, CodecTests.Tone(8000, 20), 0));
+            }
+            Assert.Empty(noEncoder.Received);
+            Assert.Equal(160, Assert.Single(pcmu.Received).Data.Length);
         }
 
         [Fact]

@@ -49,9 +49,15 @@ namespace VELVENIX.Tests
                 lock (packets) packets.Add(d);
                 if (d.Data[0] != 0) got.Set();
             };
-            byte[] left = new short[160].Fill(1000).ToByteArray();
-            mixer.LeftChannel.OnDataReceived(this, new AudioData(new AudioFormat(8000, 1, 16), left, 0));
-            Assert.True(got.Wait(2000));
+            var left = new ConnectorTests.TestAudioSender();
+            var right = new ConnectorTests.TestAudioSender();
+            using (var connector = new MediaConnector())
+            {
+                connector.Connect(left, mixer.LeftChannel);
+                connector.Connect(right, mixer.RightChannel);
+                left.Send(new AudioData(new AudioFormat(8000, 1, 16), new short[160].Fill(1000).ToByteArray(), 0));
+                Assert.True(got.Wait(2000));
+            }
             mixer.Dispose();
 
             AudioData mixed;
