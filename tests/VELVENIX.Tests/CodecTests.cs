@@ -1,5 +1,6 @@
 using System;
 using Ozeki.Media;
+using Ozeki.Media.Audio;
 using Ozeki.Media.Codec;
 using Ozeki.Media.Codec.G722;
 using Ozeki.Media.Codec.G723;
@@ -156,6 +157,20 @@ namespace VELVENIX.Tests
                 AudioData decoded = wrapper.Decode(encoded);
                 Assert.Equal(320, decoded.Data.Length);
                 Assert.True(Measure(decoded.Data, 8000).Item1 > 0.8);
+            }
+        }
+
+        [Theory]
+        [InlineData(AudioType.G726_32, 8000, 40)]
+        [InlineData(AudioType.G722, 16000, 160)]
+        [InlineData(AudioType.GSM, 8000, 33)]
+        public void FactoryDecodersLabelPcmWithTheCodecsRate(AudioType type, int sampleRate, int encodedBytes)
+        {
+            using (IAudioDecoder decoder = CodecFactory.CreateAudioDecoder(new AudioFormat(8000, 1, 16, 20, type, 0)))
+            {
+                AudioData decoded = decoder.Decode(new AudioData(new AudioFormat(type), new byte[encodedBytes], 0));
+                Assert.Equal(sampleRate, decoded.Format.SampleRate);
+                Assert.Equal(AudioType.PCM, decoded.Format.AudioCodecType);
             }
         }
 
