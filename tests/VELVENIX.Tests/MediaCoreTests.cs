@@ -96,6 +96,11 @@ namespace VELVENIX.Tests
             detector.OnDataReceived(this, moved);
             Assert.Equal(2, events.Count);
             Assert.Same(moved, passed[passed.Count - 1]);
+
+            var impl = new MotionDetectorImpl { PixelIntensitySensitivy = 30, PixelAmountSensitivy = 0.3 };
+            impl.ProcessFrame(still.Data, 160, 160);
+            impl.ProcessFrame(moved.Data, 160, 160);
+            Assert.Equal(16.0 / 400, impl.MotionLevel, 6);
         }
 
         [Fact]
