@@ -33,12 +33,12 @@ namespace Ozeki.IPPWrapper
         [DllImport(AvCodec)] private static extern int avcodec_receive_packet(IntPtr context, IntPtr packet);
         [DllImport(AvCodec)] private static extern int avcodec_send_packet(IntPtr context, IntPtr packet);
         [DllImport(AvCodec)] private static extern int avcodec_receive_frame(IntPtr context, IntPtr frame);
-        [DllImport(AvCodec)] internal static extern IntPtr av_packet_alloc();
-        [DllImport(AvCodec)] internal static extern void av_packet_free(ref IntPtr packet);
-        [DllImport(AvCodec)] internal static extern void av_packet_unref(IntPtr packet);
+        [DllImport(AvCodec)] private static extern IntPtr av_packet_alloc();
+        [DllImport(AvCodec)] private static extern void av_packet_free(ref IntPtr packet);
+        [DllImport(AvCodec)] private static extern void av_packet_unref(IntPtr packet);
         [DllImport(AvCodec)] private static extern int av_new_packet(IntPtr packet, int size);
-        [DllImport(AvUtil)] internal static extern IntPtr av_frame_alloc();
-        [DllImport(AvUtil)] internal static extern void av_frame_free(ref IntPtr frame);
+        [DllImport(AvUtil)] private static extern IntPtr av_frame_alloc();
+        [DllImport(AvUtil)] private static extern void av_frame_free(ref IntPtr frame);
         [DllImport(AvUtil)] private static extern void av_frame_unref(IntPtr frame);
         [DllImport(AvUtil)] private static extern int av_frame_get_buffer(IntPtr frame, int align);
         [DllImport(AvUtil)] private static extern int av_opt_set(IntPtr obj, string name, string value, int flags);

@@ -6,6 +6,7 @@
 using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
+using Ozeki.Common;
 
 namespace Ozeki.IPPWrapper
 {
@@ -73,10 +74,8 @@ namespace Ozeki.IPPWrapper
         public static int ILBCEncode(IntPtr instance, short[] samples, out IntPtr output)
         {
             var codec = Get<PlainSpeechCodec>(instance);
-            var pcm = new byte[samples.Length * 2];
-            Buffer.BlockCopy(samples, 0, pcm, 0, pcm.Length);
             int size;
-            codec.Output(codec.Encode(pcm), out output, out size);
+            codec.Output(codec.Encode(Converters.ToByteArray(samples)), out output, out size);
             return size;
         }
 
@@ -191,13 +190,6 @@ namespace Ozeki.IPPWrapper
             return samples;
         }
 
-        protected static byte[] Bytes(short[] samples, int count)
-        {
-            var pcm = new byte[count * 2];
-            Buffer.BlockCopy(samples, 0, pcm, 0, pcm.Length);
-            return pcm;
-        }
-
         public virtual void Dispose()
         {
             buffer.Dispose();
@@ -231,7 +223,7 @@ namespace Ozeki.IPPWrapper
             var samples = new short[160];
             if (data.Length != 33 || gsm_decode(decoder, data, samples) != 0)
                 return null;
-            return Bytes(samples, 160);
+            return Converters.ToByteArray(samples);
         }
 
         public override void Dispose()
@@ -282,7 +274,8 @@ namespace Ozeki.IPPWrapper
             if (data.Length % bitsPerSample != 0)
                 return null;
             var samples = new short[data.Length * 8 / bitsPerSample];
-            return Bytes(samples, g726_decode(decoder, samples, data, data.Length));
+            Array.Resize(ref samples, g726_decode(decoder, samples, data, data.Length));
+            return Converters.ToByteArray(samples);
         }
 
         public override void Dispose()
@@ -326,7 +319,7 @@ namespace Ozeki.IPPWrapper
                 return null;
             var samples = new short[80];
             bcg729Decoder(decoder, data, 10, 0, 0, 0, samples);
-            return Bytes(samples, 80);
+            return Converters.ToByteArray(samples);
         }
 
         public override void Dispose()
@@ -428,7 +421,7 @@ namespace Ozeki.IPPWrapper
             for (int i = 0; i < data.Length; i++)
                 for (int j = Share(i); j < Share(i + 1); j++)
                     samples[j] = (short)((sbyte)data[i] << 8);
-            return Bytes(samples, samples.Length);
+            return Converters.ToByteArray(samples);
         }
 
         /// <summary>
