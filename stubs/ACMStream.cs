@@ -40,9 +40,12 @@ namespace Ozeki.Media.Audio.Converter
             }
         }
 
+        /// <summary>
+        /// The destination bytes that the source bytes need, rounded up to a whole block.
+        /// </summary>
         public int SourceToDest(int sourceBytes)
         {
-            return (int)((long)sourceBytes / source.BlockAlign * destination.SampleRate / source.SampleRate * destination.BlockAlign);
+            return (int)(((long)sourceBytes / source.BlockAlign * destination.SampleRate + source.SampleRate - 1) / source.SampleRate * destination.BlockAlign);
         }
 
         public int DestToSource(int destBytes)

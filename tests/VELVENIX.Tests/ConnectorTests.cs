@@ -18,7 +18,7 @@ namespace VELVENIX.Tests
         internal class TestAudioReceiver : AudioReceiver
         {
             public readonly List<AudioData> Received = new List<AudioData>();
-            public TestAudioReceiver(params AudioFormat[] formats) { SetReceiveFormats(formats); }
+            public TestAudioReceiver(params AudioFormat[] formats) { if (formats.Length > 0) SetReceiveFormats(formats); }
             protected override void OnDataReceived(object sender, AudioData data) { lock (Received) Received.Add(data); }
             public byte[] All() { lock (Received) return Received.SelectMany(d => d.Data).ToArray(); }
         }
@@ -36,7 +36,7 @@ namespace VELVENIX.Tests
             protected override void OnDataReceived(object sender, VideoData data) { Received.Add(data); }
         }
 
-        private static readonly AudioFormat Pcm8 = new AudioFormat(8000, 1, 16);
+        internal static readonly AudioFormat Pcm8 = new AudioFormat(8000, 1, 16);
 
         /// <summary>
         /// Sends the tone in 20 ms frames of the format.

@@ -75,7 +75,7 @@ namespace Ozeki.Media
         /// </summary>
         public int GetByteSize()
         {
-            return SampleRate / 1000 * PacketizationTime * Channels * (BitRate / 8);
+            return SampleRate * PacketizationTime / 1000 * Channels * (BitRate / 8);
         }
 
         public override bool Equals(object obj)

@@ -66,10 +66,12 @@ namespace Ozeki.Media.MediaHandlers
         }
 
         /// <summary>
-        /// Takes the PCM form of each format of the receiver.
+        /// Takes the PCM form of each format of the receiver; a receiver with none changes nothing.
         /// </summary>
         protected override void ReceiverConnected(IAudioReceiver receiver)
         {
+            if (receiver.ReceiveFormats == null)
+                return;
             SetSupportedFormats(receiver.ReceiveFormats
                 .Select(f => f.AudioCodecType == AudioType.Unknown ? f : new AudioFormat(f.SampleRate, f.Channels, 16, f.PacketizationTime))
                 .ToArray());

@@ -39,7 +39,7 @@ namespace Ozeki.Media.MediaHandlers {
         /// Initializes a new instance of the StereoMixer class.
         /// </summary>
         /// <param name="format">The audio format</param>
-        public StereoMixer(AudioFormat format) {
+        public StereoMixer(AudioFormat format) : base((uint)format.PacketizationTime) {
             _format = format;
             // Output keeps the input's rate and codec settings but has 2 channels, so one stereo
             // packet holds twice the bytes of one mono packet.

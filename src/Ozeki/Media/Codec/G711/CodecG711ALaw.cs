@@ -1,3 +1,4 @@
+using System;
 using NAudio.Codecs;
 
 namespace Ozeki.Media.Codec
@@ -16,8 +17,9 @@ namespace Ozeki.Media.Codec
         {
             short[] samples = Ozeki.Common.Converters.ToShortArray(data);
             var encoded = new byte[samples.Length];
+            // NAudio negates negative samples in 16 bits, so -32768 is handed on as -32767.
             for (int i = 0; i < samples.Length; i++)
-                encoded[i] = ALawEncoder.LinearToALawSample(samples[i]);
+                encoded[i] = ALawEncoder.LinearToALawSample(Math.Max(samples[i], (short)-short.MaxValue));
             return encoded;
         }
 

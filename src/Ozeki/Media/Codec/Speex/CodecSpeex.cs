@@ -34,6 +34,7 @@ namespace Ozeki.Media.Codec.Speex
         private readonly IntPtr decoderBits = Marshal.AllocHGlobal(BitsSize);
         private readonly int frameSize;
         private readonly object sync = new object();
+        private bool disposed;
 
         /// <param name="sampleRate">8000, 16000 or 32000.</param>
         public CodecSpeex(int sampleRate)
@@ -96,6 +97,9 @@ namespace Ozeki.Media.Codec.Speex
         {
             lock (sync)
             {
+                if (disposed)
+                    return;
+                disposed = true;
                 speex_encoder_destroy(encoder);
                 speex_decoder_destroy(decoder);
                 speex_bits_destroy(encoderBits);
