@@ -209,16 +209,23 @@ namespace VELVENIX.Tests
         }
 
         [Fact]
-        public void DisposeDisconnectsOnlyItsOwnPairs()
+        public void EachConnectorUndoesOnlyItsOwnPairs()
         {
             var sender = new TestAudioSender();
             var mine = new TestAudioReceiver(Pcm8);
             var theirs = new TestAudioReceiver(Pcm8);
+            var videoSender = new TestVideoSender();
+            var videoReceiver = new TestVideoReceiver();
             using (var other = new MediaConnector())
             {
                 var connector = new MediaConnector();
-                connector.Connect(sender, mine);
-                other.Connect(sender, theirs);
+                Assert.True(connector.Connect(sender, mine));
+                Assert.True(other.Connect(sender, theirs));
+                Assert.True(other.Connect(videoSender, videoReceiver));
+                Assert.False(connector.Connect(sender, theirs));
+                Assert.False(connector.Connect(videoSender, videoReceiver));
+                Assert.False(other.Disconnect(sender, mine));
+                Assert.True(other.IsConnected(sender, mine));
                 connector.Dispose();
 
                 Assert.False(other.IsConnected(sender, mine));
@@ -226,6 +233,26 @@ namespace VELVENIX.Tests
                 sender.Send(new AudioData(Pcm8, new byte[320], 0));
                 Assert.Empty(mine.Received);
                 Assert.Single(theirs.Received);
+                videoSender.Send(MediaCoreTests.Frame(16, 16, (x, y) => 0));
+                Assert.Single(videoReceiver.Received);
+            }
+        }
+
+        [Fact]
+        public void LateVideoReceiverGetsItsOwnSizeAndAFailedConversionSkipsOnlyItsReceiver()
+        {
+            using (var connector = new MediaConnector())
+            {
+                var sender = new TestVideoSender();
+                var mpeg4 = new TestVideoReceiver(new VideoFormat(VideoType.MPEG4));
+                connector.Connect(sender, mpeg4);
+                sender.Send(MediaCoreTests.Frame(320, 240, (x, y) => (byte)x));
+
+                var small = new TestVideoReceiver(new VideoFormat(VideoType.Uncompressed, 0, new Resolution(160, 120), 0));
+                connector.Connect(sender, small);
+                sender.Send(MediaCoreTests.Frame(320, 240, (x, y) => (byte)y));
+                Assert.Empty(mpeg4.Received);
+                Assert.Equal(new Resolution(160, 120), Assert.Single(small.Received).Format.Resolution);
             }
         }
     }

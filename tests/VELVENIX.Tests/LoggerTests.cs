@@ -11,7 +11,7 @@ namespace VELVENIX.Tests
         private class ListLogger : ILogger
         {
             public readonly List<LogEvent> Events = new List<LogEvent>();
-            public void Append(LogEvent logEvent) { Events.Add(logEvent); }
+            public void Append(LogEvent logEvent) { lock (Events) Events.Add(logEvent); }
         }
 
         [Fact]
@@ -49,19 +49,22 @@ namespace VELVENIX.Tests
         {
             var target = new ListLogger();
             LogManager.Attach(target);
-            GeneralLogCodesSource.RegisterLogCodes();
             LogManager.RegisterLogMessage(LogLevel.Warning, 91001, "value {0} of {1}");
             ILog log = LogManager.GetLogger("X");
 
-            LogManager.LogWithCode(log, 2, "version 1");
+            LogManager.LogWithCode(log, 2, "version 1", "b");
+            LogManager.LogWithCode(log, 0, "started", "c");
             LogManager.LogWithCode(log, 91001, 3, "four");
             LogManager.LogWithCode(log, 91002, "a", 5);
             LogManager.LogWithCode(log, UserCode.AdvancedDebug, "free text");
 
-            var mine = target.Events.FindAll(e => e.LoggerName == "X");
-            Assert.Equal(4, mine.Count);
+            List<LogEvent> mine;
+            lock (target.Events) mine = target.Events.FindAll(e => e.LoggerName == "X");
+            Assert.Equal(5, mine.Count);
             Assert.Equal(LogLevel.Debug, mine[0].Level);
             Assert.Equal("version 1", mine[0].Message);
+            Assert.Equal("started", mine[1].Message);
+            mine.RemoveAt(1);
             Assert.Equal(LogLevel.Warning, mine[1].Level);
             Assert.Equal("value 3 of four", mine[1].Message);
             Assert.Contains("a", mine[2].Message);

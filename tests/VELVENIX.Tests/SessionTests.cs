@@ -3,6 +3,7 @@ using Ozeki.Media.Session;
 using Ozeki.VoIP;
 using VELVENIXCommon.Model.Call;
 using Xunit;
+using static Ozeki.Media.Session.CommunicationMode;
 
 namespace VELVENIX.Tests
 {
@@ -52,10 +53,18 @@ namespace VELVENIX.Tests
         {
             Assert.Equal(CommunicationMode.ReceiveOnly, CommunicationMode.SendOnly.AnswerUnicast());
             Assert.Equal(CommunicationMode.Unknown, CommunicationMode.Unknown.AnswerUnicast());
-            Assert.Equal(CommunicationMode.ReceiveOnly, CommunicationModeHelper.AnswerRemoteCommunicationMode(CommunicationMode.SendOnly, CommunicationMode.SendReceive));
-            Assert.Equal(CommunicationMode.SendOnly, CommunicationModeHelper.AnswerRemoteCommunicationMode(CommunicationMode.ReceiveOnly, CommunicationMode.SendReceive));
-            Assert.Equal(CommunicationMode.Inactive, CommunicationModeHelper.AnswerRemoteCommunicationMode(CommunicationMode.ReceiveOnly, CommunicationMode.Inactive));
-            Assert.Equal(CommunicationMode.SendReceive, CommunicationModeHelper.AnswerRemoteCommunicationMode(CommunicationMode.SendReceive, CommunicationMode.SendReceive));
+            // Rows are the remote offer, columns the local mode, in the order of modes.
+            CommunicationMode[] modes = { SendReceive, SendOnly, ReceiveOnly, Inactive };
+            CommunicationMode[,] answers =
+            {
+                { SendReceive, SendOnly, ReceiveOnly, Inactive },
+                { ReceiveOnly, Inactive, ReceiveOnly, Inactive },
+                { SendOnly, SendOnly, Inactive, Inactive },
+                { Inactive, Inactive, Inactive, Inactive },
+            };
+            for (int remote = 0; remote < 4; remote++)
+                for (int local = 0; local < 4; local++)
+                    Assert.Equal(answers[remote, local], CommunicationModeHelper.AnswerRemoteCommunicationMode(modes[remote], modes[local]));
             Assert.Equal(CommunicationMode.SendOnly, CommunicationModeHelper.LocalHold(CommunicationMode.SendReceive, CommunicationMode.SendReceive));
             Assert.Equal(CommunicationMode.Inactive, CommunicationModeHelper.LocalHold(CommunicationMode.ReceiveOnly, CommunicationMode.SendReceive));
             Assert.Equal(CommunicationMode.SendReceive, CommunicationModeHelper.LocalUnhold(CommunicationMode.Inactive, CommunicationMode.SendOnly));

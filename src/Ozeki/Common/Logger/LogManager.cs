@@ -13,6 +13,11 @@ namespace Ozeki.Common.Logger
         private static readonly List<ILogger> loggers = new List<ILogger>();
         private static readonly object sync = new object();
 
+        static LogManager()
+        {
+            GeneralLogCodesSource.RegisterLogCodes();
+        }
+
         /// <summary>
         /// Attaches a logger that gets every log event from now on.
         /// </summary>

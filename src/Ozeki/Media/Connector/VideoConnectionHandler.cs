@@ -56,6 +56,8 @@ namespace Ozeki.Media.Connector
             {
                 mediaSender.ReceiverConnected(receiver);
                 receiver.SenderConnected(mediaSender);
+                // A receiver joining while frames flow gets its target from the next frame on.
+                FindReceiverFormats();
             }
             return success;
         }
@@ -130,8 +132,7 @@ namespace Ozeki.Media.Connector
                     continue;
 
                 VideoFormat destinationFormat = null;
-                // A receiver added since the last selection has no entry, so it gets the source
-                // data unchanged.
+                // A receiver without an entry gets the source data unchanged.
                 if (receiverFormats.ContainsKey(mediaReceiver))
                 {
                     destinationFormat = receiverFormats[mediaReceiver];
@@ -152,9 +153,8 @@ namespace Ozeki.Media.Connector
                 VideoData videoData = ConvertVideo(data, videoDataCache, destinationFormat);
                 if (videoData == null)
                 {
-                    // A failed conversion ends delivery for the whole frame, so receivers later in
-                    // the list get nothing for it.
-                    return;
+                    // A failed conversion skips only this receiver.
+                    continue;
                 }
 
                 SendDataToReceiver(sender, mediaReceiver, videoData);

@@ -36,16 +36,18 @@ namespace Ozeki.Media.MediaHandlers {
             if (receiver == null) { return false; }
 
             lock (audioConnections) {
+                // Only a pair that the container links here is recorded, so Dispose leaves
+                // pairs made elsewhere alone.
+                if (!connectionContainer.Connect(sender, receiver)) {
+                    return false;
+                }
                 if (!audioConnections.ContainsKey(sender)) {
                     audioConnections[sender] = new HashSet<IAudioReceiver>();
                 }
                 // A HashSet ignores a repeated receiver, so connecting the same pair twice leaves
                 // one entry.
                 audioConnections[sender].Add(receiver);
-
-                // The pair is recorded before the container is asked, so it stays tracked, and
-                // Dispose still disconnects it, even when this returns false.
-                return connectionContainer.Connect(sender, receiver);
+                return true;
             }
         }
 
@@ -54,14 +56,13 @@ namespace Ozeki.Media.MediaHandlers {
             if (receiver == null) { return false; }
 
             lock (audioConnections) {
-                if (!audioConnections.ContainsKey(sender)) {
+                HashSet<IAudioReceiver> receivers;
+                if (!audioConnections.TryGetValue(sender, out receivers) || !receivers.Remove(receiver)) {
                     // A pair never linked through this connector is left in the container
                     // untouched.
                     return false;
                 }
 
-                HashSet<IAudioReceiver> receivers = audioConnections[sender];
-                receivers.Remove(receiver);
                 // Empty sets are dropped so the dictionary holds only senders with at least one
                 // receiver.
                 if (receivers.Count == 0) {
@@ -79,12 +80,14 @@ namespace Ozeki.Media.MediaHandlers {
             if (receiver == null) { return false; }
 
             lock (videoConnections) {
+                if (!connectionContainer.Connect(sender, receiver)) {
+                    return false;
+                }
                 if (!videoConnections.ContainsKey(sender)) {
                     videoConnections[sender] = new HashSet<IVideoReceiver>();
                 }
                 videoConnections[sender].Add(receiver);
-
-                return connectionContainer.Connect(sender, receiver);
+                return true;
             }
         }
 
@@ -93,12 +96,11 @@ namespace Ozeki.Media.MediaHandlers {
             if (receiver == null) { return false; }
 
             lock (videoConnections) {
-                if (!videoConnections.ContainsKey(sender)) {
+                HashSet<IVideoReceiver> receivers;
+                if (!videoConnections.TryGetValue(sender, out receivers) || !receivers.Remove(receiver)) {
                     return false;
                 }
 
-                HashSet<IVideoReceiver> receivers = videoConnections[sender];
-                receivers.Remove(receiver);
                 if (receivers.Count == 0) {
                     videoConnections.Remove(sender);
                 }

@@ -62,7 +62,7 @@ namespace Ozeki.Media.Session
             {
                 if (localCM == CommunicationMode.SendReceive)
                 {
-                    return CommunicationMode.ReceiveOnly;
+                    return CommunicationMode.Inactive;
                 }
                 if (localCM == CommunicationMode.SendOnly)
                 {
@@ -70,7 +70,7 @@ namespace Ozeki.Media.Session
                 }
                 if (localCM == CommunicationMode.ReceiveOnly)
                 {
-                    return CommunicationMode.ReceiveOnly;
+                    return CommunicationMode.Inactive;
                 }
                 if (localCM == CommunicationMode.Inactive)
                 {
@@ -85,14 +85,14 @@ namespace Ozeki.Media.Session
                 {
                     return CommunicationMode.SendReceive;
                 }
-                // If the remote side sends and receives but we are Inactive, we answer SendOnly.
+                // If the remote side sends and receives but we are Inactive, the answer is Inactive.
                 if (localCM == CommunicationMode.Inactive)
                 {
-                    return CommunicationMode.SendOnly;
+                    return CommunicationMode.Inactive;
                 }
                 if (localCM == CommunicationMode.ReceiveOnly)
                 {
-                    return CommunicationMode.SendReceive;
+                    return CommunicationMode.ReceiveOnly;
                 }
                 if (localCM == CommunicationMode.SendOnly)
                 {
@@ -124,12 +124,12 @@ namespace Ozeki.Media.Session
             //ReciveOnly
             if (remoteCM == CommunicationMode.ReceiveOnly)
             {
-                if (localCM == CommunicationMode.Inactive)
+                if (localCM == CommunicationMode.Inactive || localCM == CommunicationMode.ReceiveOnly)
                 {
                     return CommunicationMode.Inactive;
                 }
 
-                // When the remote side only receives, we send unless we are Inactive.
+                // When the remote side only receives, we send unless we are Inactive or only receive.
                 return CommunicationMode.SendOnly;
             }
 
