@@ -123,6 +123,10 @@ namespace Ozeki.IPPWrapper
             return new FFmpegCodec(avcodec_find_decoder_by_name(name), c =>
             {
                 av_opt_set(c, "ch_layout", "mono", 0);
+                // H.264 comes a NAL unit at a time: a picture of several slices is put together
+                // from its pieces.
+                if (name == "h264")
+                    av_opt_set(c, "flags2", "+chunks", 0);
                 if (extradata == null)
                     return;
                 IntPtr data = av_malloc((UIntPtr)(extradata.Length + 64));

@@ -67,7 +67,8 @@ namespace Ozeki.IPPWrapper
         /// </summary>
         public static StatusCode H263EncoderInit(IntPtr instance, int width, int height, double frameRate, double bitsPerPixel)
         {
-            bool standard = Array.IndexOf(new[] { 128, 176, 352, 704, 1408 }, width) >= 0 && height * 11 == width * 9;
+            int size = Array.IndexOf(new[] { 128, 176, 352, 704, 1408 }, width);
+            bool standard = size >= 0 && new[] { 96, 144, 288, 576, 1152 }[size] == height;
             return Get<VideoEncoder>(instance).Init(standard ? "h263" : "h263p", width, height, frameRate, (int)(width * height * bitsPerPixel * frameRate), new Dictionary<string, string>());
         }
 
@@ -178,9 +179,12 @@ namespace Ozeki.IPPWrapper
             return Handle(new VideoDecoder("mpeg4"));
         }
 
+        /// <summary>
+        /// Takes the stream headers, alone or before the first picture.
+        /// </summary>
         public static StatusCode MPEG4DecoderInit(IntPtr instance, byte[] data)
         {
-            return Get<VideoDecoder>(instance).Init(null);
+            return Get<VideoDecoder>(instance).Init(data);
         }
 
         public static StatusCode MPEG4Decode(IntPtr instance, byte[] data, int length, out VideoPacket packet)
@@ -316,8 +320,9 @@ namespace Ozeki.IPPWrapper
             {
                 if (codec != null)
                     codec.Dispose();
-                codec = FFmpegCodec.Decoder(name, null);
-                if (headers != null)
+                // MPEG-4 reads its headers from the extradata; H.264 takes them as units.
+                codec = FFmpegCodec.Decoder(name, name == "mpeg4" ? headers : null);
+                if (headers != null && name != "mpeg4")
                     codec.Decode(headers, frame => { });
                 return StatusCode.Ok;
             }
@@ -477,8 +482,9 @@ namespace Ozeki.IPPWrapper
             {
                 if (process == null)
                     continue;
-                if (!process.HasExited)
-                    process.Kill();
+                // The process may end between the check and the kill.
+                try { if (!process.HasExited) process.Kill(); }
+                catch (InvalidOperationException) { }
                 process.Dispose();
             }
             videoOutput.Dispose();

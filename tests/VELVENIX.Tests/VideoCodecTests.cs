@@ -60,29 +60,75 @@ namespace VELVENIX.Tests
             }
         }
 
+        /// <summary>
+        /// Frame n of a picture of soft gradients with a bright square moving to the right.
+        /// </summary>
+        internal static byte[] MovingPicture(int width, int height, int n)
+        {
+            return MediaCoreTests.Frame(width, height, (x, y) =>
+                x >= 20 + 12 * n && x < 60 + 12 * n && y >= 40 && y < 80 ? (byte)240 : (byte)(x * 200 / width + y * 50 / height)).Data;
+        }
+
+        /// <summary>
+        /// The pictures of a file that Debian's ffmpeg decodes, 3 bytes per pixel.
+        /// </summary>
+        private static byte[] FFmpegPictures(string file, string format)
+        {
+            Run("ffmpeg", "-v error -y -f " + format + " -i " + file + " -f rawvideo -pix_fmt bgr24 " + file + ".bgr");
+            return File.ReadAllBytes(file + ".bgr");
+        }
+
         [Fact]
-        public void CodecH264EncodesAnnexBAndDecodesBack()
+        public void CodecH264EncodesAnnexBAndDecodesMovingPicturesBack()
         {
             using (var codec = new CodecH264())
             {
                 Assert.True(codec.SetEncoderConfig(320, 240, 25, 0.2));
-                byte[] picture = Picture(320, 240);
-                byte[] encoded = codec.Encode(picture);
-                Assert.Equal(new byte[] { 0, 0, 0, 1 }, encoded.Take(4).ToArray());
+                for (int n = 0; n < 10; n++)
+                {
+                    byte[] picture = MovingPicture(320, 240, n);
+                    byte[] encoded = codec.Encode(picture);
+                    Assert.Equal(new byte[] { 0, 0, 0, 1 }, encoded.Take(4).ToArray());
 
-                List<byte[]> units = NalUnits(encoded);
-                var sps = new H264Sps(units.First(u => (u[0] & 31) == 7));
-                Assert.Equal(320u, sps.Width);
-                Assert.Equal(240u, sps.Height);
-                Assert.Equal(66u, sps.ProfileIdc);
-                Assert.Equal(25, sps.FrameRate, 3);
+                    List<byte[]> units = NalUnits(encoded);
+                    if (n == 0)
+                    {
+                        var sps = new H264Sps(units.First(u => (u[0] & 31) == 7));
+                        Assert.Equal(320u, sps.Width);
+                        Assert.Equal(240u, sps.Height);
+                        Assert.Equal(66u, sps.ProfileIdc);
+                        Assert.Equal(25, sps.FrameRate, 3);
+                    }
 
-                byte[] decoded = null;
-                foreach (byte[] unit in units)
-                    decoded = codec.Decode(unit) ?? decoded;
-                Assert.True(MeanDifference(picture, decoded) < 8);
+                    byte[] decoded = null;
+                    foreach (byte[] unit in units)
+                        decoded = codec.Decode(unit) ?? decoded;
+                    Assert.True(MeanDifference(picture, decoded) < 8);
+                }
                 Assert.Equal(320, codec.GetDecoderConfig().Width);
             }
+        }
+
+        [Fact]
+        public void H264DecoderPutsSlicesOfFFmpegStreamTogether()
+        {
+            string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".h264");
+            Run("ffmpeg", "-v error -f lavfi -i testsrc=size=160x120:rate=10 -frames:v 5 -c:v libx264 -bf 0 -x264-params slices=2 -f h264 " + file);
+            byte[] expected = FFmpegPictures(file, "h264");
+            int size = 160 * 120 * 3;
+            Assert.Equal(5 * size, expected.Length);
+
+            var pictures = new List<byte[]>();
+            using (var decoder = new H264Decoder())
+                foreach (byte[] unit in NalUnits(File.ReadAllBytes(file)))
+                {
+                    byte[] picture = decoder.Decode(unit);
+                    if (picture != null)
+                        pictures.Add(picture);
+                }
+            Assert.Equal(5, pictures.Count);
+            for (int n = 0; n < 5; n++)
+                Assert.True(MeanDifference(CodecTests.Slice(expected, n * size, size), pictures[n]) < 2);
         }
 
         [Fact]
@@ -104,6 +150,21 @@ namespace VELVENIX.Tests
         }
 
         [Fact]
+        public void CodecH263WritesSubQcifThatFFmpegDecodes()
+        {
+            using (var codec = new CodecH263())
+            {
+                Assert.True(codec.SetEncoderConfig(128, 96, 15, 0.5));
+                byte[] encoded = codec.Encode(Picture(128, 96));
+                // The source format, bits 35 to 37 of the picture header, is 1 for sub-QCIF.
+                Assert.Equal(1, (encoded[5] >> 2) & 7);
+                string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".h263");
+                File.WriteAllBytes(file, encoded.Skip(1).ToArray());
+                Assert.Equal(128 * 96 * 3, FFmpegPictures(file, "h263").Length);
+            }
+        }
+
+        [Fact]
         public void H264EncoderAndMpeg4DecoderWorkOnVideoData()
         {
             using (var encoder = new H264Encoder())
@@ -120,25 +181,28 @@ namespace VELVENIX.Tests
             }
 
             string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".m4v");
-            Run("ffmpeg", "-v error -f lavfi -i testsrc=size=160x120:rate=10 -frames:v 3 -c:v mpeg4 -f m4v " + file);
-            byte[] stream = File.ReadAllBytes(file);
+            Run("ffmpeg", "-v error -f lavfi -i testsrc=size=160x120:rate=10 -frames:v 5 -c:v mpeg4 -f m4v " + file);
+            byte[] stream = File.ReadAllBytes(file), expected = FFmpegPictures(file, "m4v");
             var frames = new List<int>();
             for (int i = 0; i + 3 < stream.Length; i++)
                 if (stream[i] == 0 && stream[i + 1] == 0 && stream[i + 2] == 1 && stream[i + 3] == 0xB6)
                     frames.Add(i);
-            Assert.Equal(3, frames.Count);
-            frames[0] = 0;
+            Assert.Equal(5, frames.Count);
+            frames.Insert(0, 0);
             frames.Add(stream.Length);
 
+            // The stream headers come alone, then each frame, as a stream split at its start codes.
             var format = new VideoFormat(VideoType.MPEG4, 10, new Resolution(160, 120), 0);
+            int size = 160 * 120 * 3;
             using (var decoder = new MPEG4Decoder())
             {
-                for (int n = 0; n < 3; n++)
+                Assert.Null(decoder.Decode(new VideoData(format, stream.Take(frames[1]).ToArray(), 0)));
+                for (int n = 1; n <= 5; n++)
                 {
                     VideoData picture = decoder.Decode(new VideoData(format, stream.Skip(frames[n]).Take(frames[n + 1] - frames[n]).ToArray(), n));
                     Assert.Equal(VideoType.Uncompressed, picture.Format.CodecType);
-                    Assert.Equal(160 * 120 * 3, picture.Data.Length);
                     Assert.Equal(n, picture.Timestamp);
+                    Assert.True(MeanDifference(CodecTests.Slice(expected, (n - 1) * size, size), picture.Data) < 2);
                 }
             }
         }
@@ -153,6 +217,9 @@ namespace VELVENIX.Tests
             Assert.DoesNotContain(formats, f => f.Width == 1920);
             Assert.True(cif.Supports(new H264VideoFormat(H264Profile.Main, 31, 0, 0, VideoQuality.Medium, null)));
             Assert.False(cif.Supports(new H264VideoFormat(H264Profile.Baseline, 20, 0, 0, VideoQuality.Medium, null)));
+            foreach (int level in new[] { 13, 20 })
+                Assert.Equal(30, H264VideoFormat.GetSupportedVideoFormats(H264Profile.Baseline, level, 0, 0, 0, VideoQuality.Medium)
+                    .Single(f => f.Resolution == new Resolution(352, 288)).MaxFramerate, 6);
             Assert.Equal(VideoType.H264, H264VideoFormat.GetSupportedVideoFormats(H264Profile.Baseline, 5, 0, 0, 0, VideoQuality.Low).Single().CodecType);
             Assert.Equal(H264Profile.Baseline, H264ProfileEx.FromHexProfileId("42"));
             Assert.Equal(H264Profile.High, H264ProfileEx.FromHexProfileId("64"));
