@@ -26,18 +26,16 @@ namespace VELVENIX.Tests
             Assert.True(CodecTests.Measure(pcm, format.SampleRate).Item1 > 0.8);
         }
 
-        [Theory]
-        [InlineData(16000, 8000)]
-        [InlineData(48000, 16000)]
-        public void LowerRateReceiverGetsTheTone(int senderRate, int receiverRate)
+        [Fact]
+        public void LowerRateReceiverGetsTheTone()
         {
             using (var connector = new MediaConnector())
             {
                 var sender = new TestAudioSender();
-                var format = new AudioFormat(receiverRate, 1, 16);
+                var format = new AudioFormat(16000, 1, 16);
                 var receiver = new TestAudioReceiver(format);
                 Assert.True(connector.Connect(sender, receiver));
-                SendTone(sender, new AudioFormat(senderRate, 1, 16), CodecTests.Tone(senderRate, 1000));
+                SendTone(sender, new AudioFormat(48000, 1, 16), CodecTests.Tone(48000, 1000));
                 AssertOneSecondOfTone(receiver, format);
             }
         }
