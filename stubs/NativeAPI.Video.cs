@@ -312,7 +312,7 @@ namespace Ozeki.IPPWrapper
         }
 
         /// <summary>
-        /// Opens the decoder anew and gives it the stream headers, if any.
+        /// Opens the decoder anew with the stream headers, if any, as its extradata.
         /// </summary>
         public StatusCode Init(byte[] headers)
         {
@@ -320,10 +320,7 @@ namespace Ozeki.IPPWrapper
             {
                 if (codec != null)
                     codec.Dispose();
-                // MPEG-4 reads its headers from the extradata; H.264 takes them as units.
-                codec = FFmpegCodec.Decoder(name, name == "mpeg4" ? headers : null);
-                if (headers != null && name != "mpeg4")
-                    codec.Decode(headers, frame => { });
+                codec = FFmpegCodec.Decoder(name, headers);
                 return StatusCode.Ok;
             }
             catch (InvalidOperationException)
