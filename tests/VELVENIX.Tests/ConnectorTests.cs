@@ -126,15 +126,36 @@ namespace VELVENIX.Tests
             var sender = new TestAudioSender();
             var noEncoder = new TestAudioReceiver(new AudioFormat(8000, 1, 16, 20, AudioType.telephone_event, 0));
             var pcmu = new TestAudioReceiver(new AudioFormat(8000, 1, 16, 20, AudioType.PCMU, 0));
+            var pcm = new TestAudioReceiver(Pcm8);
             using (var handler = new AudioConnectionHandler(sender))
             {
                 Assert.True(handler.AddReceiver(noEncoder));
                 Assert.True(handler.AddReceiver(pcmu));
+                Assert.True(handler.AddReceiver(pcm));
                 Assert.False(handler.AddReceiver(pcmu));
                 sender.Send(new AudioData(Pcm8, CodecTests.Tone(8000, 20), 0));
             }
+            sender.Send(new AudioData(Pcm8, CodecTests.Tone(8000, 20), 1));
             Assert.Empty(noEncoder.Received);
             Assert.Equal(160, Assert.Single(pcmu.Received).Data.Length);
+            Assert.Single(pcm.Received);
+        }
+
+        [Fact]
+        public void OlderContainerFeedsTheMixerOnceAndDisconnectsThroughIt()
+        {
+            var container = ElsaDex.Connector.ConnectionContainer.Instance;
+            var sender = new TestAudioSender();
+            var receiver = new TestAudioReceiver(Pcm8);
+            Assert.True(container.Connect(sender, receiver));
+            var frame = new AudioData(Pcm8, CodecTests.Tone(8000, 20), 0);
+            sender.Send(frame);
+            Assert.Single(receiver.Received);
+
+            Assert.True(container.Disconnect(sender, receiver));
+            Assert.False(container.IsConnected(sender, receiver));
+            sender.Send(frame);
+            Assert.Single(receiver.Received);
         }
 
         [Fact]
@@ -206,6 +227,13 @@ namespace VELVENIX.Tests
             Assert.Equal(VideoType.H264, formats[h263].CodecType);
             Assert.Equal(new Resolution(320, 240), formats[h263].Resolution);
             Assert.False(formats.ContainsKey(none));
+
+            // Of one size, the frame rate nearest the source's comes first.
+            var rates = new TestVideoReceiver(new VideoFormat(VideoType.H263, 10, new Resolution(352, 288), 0), new VideoFormat(VideoType.H263, 25, new Resolution(352, 288), 0));
+            VideoFormat cif = new VideoFormat(VideoType.Uncompressed, 25, new Resolution(352, 288), 0);
+            Assert.Equal(25, new VideoFormatSelector(new IVideoReceiver[] { rates }).GetReceiverFormats("test", cif)[rates].MaxFramerate);
+            Assert.Equal(25, new Ozeki.Connector.VideoFormatSelector(new IVideoReceiver[] { rates }).GetReceiverFormats("test", cif)[rates].MaxFramerate);
+            Assert.Equal(25, new ElsaDex.Connector.VideoFormatSelector(new IVideoReceiver[] { rates }).GetReceiverFormats(cif)[rates].MaxFramerate);
         }
 
         [Fact]
@@ -254,6 +282,20 @@ namespace VELVENIX.Tests
                 Assert.Empty(mpeg4.Received);
                 Assert.Equal(new Resolution(160, 120), Assert.Single(small.Received).Format.Resolution);
             }
+
+            // The older handler copy does the same.
+            var olderSender = new TestVideoSender();
+            var olderMpeg4 = new TestVideoReceiver(new VideoFormat(VideoType.MPEG4));
+            var olderSmall = new TestVideoReceiver(new VideoFormat(VideoType.Uncompressed, 0, new Resolution(160, 120), 0));
+            using (var handler = new ElsaDex.Connector.VideoConnectionHandler(olderSender))
+            {
+                handler.AddReceiver(olderMpeg4);
+                olderSender.Send(MediaCoreTests.Frame(320, 240, (x, y) => (byte)x));
+                handler.AddReceiver(olderSmall);
+                olderSender.Send(MediaCoreTests.Frame(320, 240, (x, y) => (byte)y));
+            }
+            Assert.Empty(olderMpeg4.Received);
+            Assert.Equal(new Resolution(160, 120), Assert.Single(olderSmall.Received).Format.Resolution);
         }
     }
 }

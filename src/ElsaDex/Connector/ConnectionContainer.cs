@@ -63,10 +63,9 @@ namespace ElsaDex.Connector {
                     // Later senders to the same receiver reuse this mixer, so their audio is mixed
                     // rather than delivered separately.
                     var receiveMixer = this.receiveMixers[receiver];
+                    // The mixer connection links the sender into the mixer and carries the audio on
+                    // to the real receiver, so the sender's handler here does not feed it again.
                     var result = receiveMixer.Connect(sender);
-                    // The sender's handler feeds the mixer. The mixer connection then carries the
-                    // audio on to the real receiver.
-                    this.audioConnectionHandlers[sender].AddReceiver(receiveMixer.Mixer);
                     LogManager.LogWithCode(_logger, 0xD8D3, "Connect res: " + result);
                     return result;
                 }
@@ -92,6 +91,7 @@ namespace ElsaDex.Connector {
                 if (this.receiveMixers.ContainsKey(receiver))
                 {
                     var mixer = this.receiveMixers[receiver];
+                    bool connected = mixer.IsConnected(sender);
                     // Disconnect returns how many senders the mixer still has. At zero the mixer
                     // is removed and disposed, so the next Connect to this receiver builds a fresh
                     // one.
@@ -100,6 +100,8 @@ namespace ElsaDex.Connector {
                         this.receiveMixers.Remove(receiver);
                         mixer.Dispose();
                     }
+                    // The sender was linked through the mixer, and unlinking it there removes the link.
+                    return connected;
                 }
                 if (!this.audioConnectionHandlers.ContainsKey(sender))
                 {

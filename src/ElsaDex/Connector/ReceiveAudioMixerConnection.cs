@@ -36,6 +36,11 @@ namespace ElsaDex.Connector {
                 return;
             }
 
+            // From the finalizer the connector and mixer are left to their own finalizers.
+            if (!disposing) {
+                return;
+            }
+
             // Errors while disposing are swallowed, so disposal never throws.
             try {
                 this.mediaConnector.Dispose();
@@ -80,7 +85,7 @@ namespace ElsaDex.Connector {
             // The count drops only when a link was actually removed, so an unknown or repeated
             // sender leaves it unchanged.
             if (this.mediaConnector.Disconnect(sender, this.Mixer)) {
-                Interlocked.Decrement(ref this.counter);
+                return Interlocked.Decrement(ref this.counter);
             }
 
             return this.counter;

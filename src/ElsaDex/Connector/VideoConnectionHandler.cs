@@ -53,7 +53,10 @@ namespace ElsaDex.Connector {
             // A receiver that changes its supported formats triggers a new target selection.
             // RemoveReceiver drops this subscription again.
             receiver.ReceiveFormatsChanged += ReceiverOnSupportedFormatChanged;
-            return base.AddReceiver(receiver);
+            bool success = base.AddReceiver(receiver);
+            // A receiver joining while frames flow gets its target from the next frame on.
+            this.FindReceiverFormats();
+            return success;
         }
 
         public override bool RemoveReceiver(IVideoReceiver receiver) {
@@ -123,8 +126,8 @@ namespace ElsaDex.Connector {
                     } else {
                         VideoData convertedVideoData = this.ConvertVideo(data, videoDataCache, selectedFormat);
                         if (convertedVideoData == null) {
-                            // Receivers later in the list also miss this frame.
-                            return; // if we can't convert 1 video then we won't be able to convert it to other sources
+                            // Only this receiver misses this frame.
+                            continue;
                         }
 
                         this.SendDataToReceiver(sender, mediaReceiver, convertedVideoData);
@@ -196,8 +199,9 @@ namespace ElsaDex.Connector {
                 decodedData = this.ResizeData(decodedData, videoDataCache, destFormat.Resolution);
                 return this.EncodeData(decodedData, videoDataCache, destFormat);
             }
-            catch (Exception)
+            catch (Exception exception)
             {
+                this.logger.Log(LogLevel.Error, 0, "Video conversion failed: " + exception.Message);
                 return null;
             }
         }

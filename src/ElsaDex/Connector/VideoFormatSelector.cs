@@ -116,8 +116,8 @@ namespace ElsaDex.Connector
             {
                 var bitrateFromQuality = Ozeki.Media.Video.VideoQualityConverter.ConvertToBitrate(
                     oldH264format.Quality, resolution.Width, resolution.Height, framerate);
-                // The quality-derived bitrate can only lower the cap, never raise it.
-                if (bitrateFromQuality < bitrate)
+                // The quality-derived bitrate can only lower the cap, never raise it; 0 is no cap.
+                if (bitrate == 0 || bitrateFromQuality < bitrate)
                 {
                     bitrate = bitrateFromQuality;
                 }
@@ -227,7 +227,8 @@ namespace ElsaDex.Connector
             }
             if (format1.Resolution == null && format2.Resolution != null) return -1;
             else if (format2.Resolution == null && format1.Resolution != null) return 1;
-            else if (format1.Resolution != null && format2.Resolution != null)
+            // Equal resolutions leave the order to the frame rate and bitrate.
+            else if (format1.Resolution != null && format2.Resolution != null && format1.Resolution != format2.Resolution)
             {
                 if (sourceFormat.Resolution.Ratio == format1.Resolution.Ratio && sourceFormat.Resolution.Ratio != format2.Resolution.Ratio) return -1;
                 if (sourceFormat.Resolution.Ratio == format2.Resolution.Ratio && sourceFormat.Resolution.Ratio != format1.Resolution.Ratio) return 1;

@@ -132,7 +132,7 @@ namespace Ozeki.Connector
                 // For H.264 the bitrate is capped by what the quality setting allows at this size
                 // and rate, e.g. a 2000 kbps limit drops to 800 if the quality yields 800.
                 int maxProfileBitrate = VideoQualityConverter.ConvertToBitrate(h264Format.Quality, destResolution.Width, destResolution.Height, destFramerate);
-                if (maxProfileBitrate < destBitrate) { destBitrate = maxProfileBitrate; }
+                if (destBitrate == 0 || maxProfileBitrate < destBitrate) { destBitrate = maxProfileBitrate; }
             }
 
             return destFormat.Modify(destResolution, destFramerate, destBitrate);
@@ -257,8 +257,9 @@ namespace Ozeki.Connector
             if (format1.Resolution == null && format2.Resolution != null) { return -1; }
             if (format2.Resolution == null && format1.Resolution != null) { return 1; }
 
-            // Assumes sourceFormat.Resolution is not null whenever both candidates have one.
-            if (format1.Resolution != null && format2.Resolution != null)
+            // Assumes sourceFormat.Resolution is not null whenever both candidates have one. Equal
+            // resolutions leave the order to the frame rate and bitrate.
+            if (format1.Resolution != null && format2.Resolution != null && format1.Resolution != format2.Resolution)
             {
                 if (sourceFormat.Resolution.Ratio == format1.Resolution.Ratio && sourceFormat.Resolution.Ratio != format2.Resolution.Ratio) { return -1; }
                 if (sourceFormat.Resolution.Ratio == format2.Resolution.Ratio && sourceFormat.Resolution.Ratio != format1.Resolution.Ratio) { return 1; }

@@ -219,7 +219,11 @@ namespace Ozeki.Media
             this._source.MediaFormatChanged -= SourceMediaFormatChanged;
             this._source.DataSent -= this.SourceDataSent;
             this._destination.MediaFormatChanged -= this.DestinationMediaFormatChanged;
-            if (this._converter != null) this._converter.Dispose();
+            // Under the lock, so a packet being converted on another thread finishes first.
+            lock (this._syncLock)
+            {
+                if (this._converter != null) this._converter.Dispose();
+            }
             LogManager.LogWithCode(this._logger, 55005);
         }
 

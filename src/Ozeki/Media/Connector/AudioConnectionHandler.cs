@@ -320,6 +320,8 @@ namespace Ozeki.Media.Connector
 
         protected override void Dispose(bool disposable)
         {
+            // Unsubscribed first, so the sender no longer calls into the disposed caches.
+            mediaSender.MediaDataSent -= mediaSender_MediaDataSent;
             decoderCache.Dispose();
             encoderCache.Dispose();
             dataConverterCache.Dispose();

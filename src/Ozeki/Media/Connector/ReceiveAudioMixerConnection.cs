@@ -31,6 +31,11 @@ namespace Ozeki.Media.Connector {
                 return;
             }
 
+            // From the finalizer the connector and mixer are left to their own finalizers.
+            if (!disposing) {
+                return;
+            }
+
             try {
                 // The connector goes first, so its links to Mixer are undone before the mixer is
                 // disposed; errors from either are swallowed.
@@ -58,7 +63,7 @@ namespace Ozeki.Media.Connector {
         public int Disconnect(IAudioSender sender) {
             // The count drops only when the connector reports a link removed.
             if (mediaConnector.Disconnect(sender, Mixer)) {
-                Interlocked.Decrement(ref counter);
+                return Interlocked.Decrement(ref counter);
             }
             
             return counter;

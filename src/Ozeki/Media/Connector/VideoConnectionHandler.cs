@@ -224,8 +224,8 @@ namespace Ozeki.Media.Connector
 
         private VideoData ConvertVideo(VideoData data, Dictionary<VideoFormat,VideoData> videoDataCache, VideoFormat destFormat)
         {
-            // Any decode, resize or encode exception becomes null, and the caller then drops the
-            // frame.
+            // Any decode, resize or encode exception is logged and becomes null, and the caller
+            // then drops the frame for this receiver.
             try
             {
                 VideoData decodedData = DecodeData(data, videoDataCache);
@@ -238,8 +238,9 @@ namespace Ozeki.Media.Connector
 
                 return EncodeData(decodedData, videoDataCache, destFormat);
             }
-            catch(Exception)
+            catch(Exception exception)
             {
+                logger.Log(LogLevel.Error, 0, "Video conversion failed: " + exception.Message);
                 return null;
             }
         }

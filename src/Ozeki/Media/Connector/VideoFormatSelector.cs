@@ -108,7 +108,7 @@ namespace Ozeki.Media.Connector
         /// <summary>
         /// Unset resolution or frame rate falls back to the source value. The frame rate is also
         /// capped at the source rate. For H264, the bitrate is lowered to what the quality setting
-        /// gives at that size and rate, but never raised.
+        /// gives at that size and rate, but never raised; an unset bitrate of 0 takes it.
         /// </summary>
         private VideoFormat CreateCodecFormat(VideoFormat destFormat)
         {
@@ -131,7 +131,7 @@ namespace Ozeki.Media.Connector
             {
                 H264VideoFormat tmpH264VideoFormat = destFormat as H264VideoFormat;
                 int costumBitrate = Ozeki.Media.Video.VideoQualityConverter.ConvertToBitrate(tmpH264VideoFormat.Quality, resolution.Width, resolution.Height, framerate);
-                if (costumBitrate < bitrate)
+                if (bitrate == 0 || costumBitrate < bitrate)
                 {
                     bitrate = costumBitrate;
                 }
@@ -299,7 +299,8 @@ namespace Ozeki.Media.Connector
                 return 1;
             }
 
-            if (format1.Resolution != (Media.Video.Resolution)null && format2.Resolution != (Media.Video.Resolution)null)
+            // Equal resolutions leave the order to the frame rate and bitrate.
+            if (format1.Resolution != (Media.Video.Resolution)null && format2.Resolution != (Media.Video.Resolution)null && format1.Resolution != format2.Resolution)
             {
                 if (sourceFormat.Resolution.Ratio == format1.Resolution.Ratio && sourceFormat.Resolution.Ratio != format2.Resolution.Ratio)
                 {

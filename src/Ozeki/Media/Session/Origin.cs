@@ -82,12 +82,11 @@ namespace Ozeki.Media.Session
     public static class OriginEx
     {
         /// <summary>
-        /// Goes through the four argument constructor, so the copy always gets IN and IP4 whatever
-        /// the source had.
+        /// The copy keeps all six fields, network and address type included.
         /// </summary>
         public static Origin Clone(this Origin origin)
         {
-            return new Origin(origin.Username, origin.SessionId, origin.SessionVersion, origin.Uri);
+            return new Origin(origin.Username, origin.SessionId, origin.SessionVersion, origin.NetType, origin.AddressType, origin.Uri);
         }
 
         public static Origin AsOrigin(this SDPOrigin sdpOrigin)
