@@ -41,6 +41,22 @@ namespace VELVENIX.Tests
         }
 
         [Fact]
+        public void PacketLongerThanTheConverterTakesIsConvertedToItsEnd()
+        {
+            using (var connector = new MediaConnector())
+            {
+                var sender = new TestAudioSender();
+                var format16 = new AudioFormat(16000, 1, 16);
+                var receiver = new TestAudioReceiver(format16);
+                connector.Connect(sender, receiver);
+                sender.Send(new AudioData(Pcm8, CodecTests.Tone(8000, 1500), 0));
+                byte[] pcm = receiver.All();
+                Assert.Equal(48000, pcm.Length);
+                Assert.True(CodecTests.Measure(CodecTests.Slice(pcm, 40000, 8000), 16000).Item2 > 4000);
+            }
+        }
+
+        [Fact]
         public void G722IsDecodedForAnEightKilohertzReceiver()
         {
             var g722 = new AudioFormat(16000, 1, 16, 20, AudioType.G722, 0);

@@ -166,12 +166,13 @@ namespace VELVENIX.Tests
         [InlineData(AudioType.GSM, 8000, 33)]
         public void FactoryDecodersLabelPcmWithTheCodecsRate(AudioType type, int sampleRate, int encodedBytes)
         {
-            using (IAudioDecoder decoder = CodecFactory.CreateAudioDecoder(new AudioFormat(8000, 1, 16, 20, type, 0)))
-            {
-                AudioData decoded = decoder.Decode(new AudioData(new AudioFormat(type), new byte[encodedBytes], 0));
-                Assert.Equal(sampleRate, decoded.Format.SampleRate);
-                Assert.Equal(AudioType.PCM, decoded.Format.AudioCodecType);
-            }
+            foreach (IAudioDecoder decoder in new[] { CodecFactory.CreateAudioDecoder(new AudioFormat(8000, 1, 16, 20, type, 0)), ElsaDex.Converters.CodecFactory.CreateAudioDecoder(new AudioFormat(8000, 1, 16, 20, type, 0)) })
+                using (decoder)
+                {
+                    AudioData decoded = decoder.Decode(new AudioData(new AudioFormat(type), new byte[encodedBytes], 0));
+                    Assert.Equal(sampleRate, decoded.Format.SampleRate);
+                    Assert.Equal(AudioType.PCM, decoded.Format.AudioCodecType);
+                }
         }
 
         internal static byte[] Slice(byte[] data, int offset, int count)

@@ -212,23 +212,19 @@ namespace ElsaDex.Converters {
             if (isDecoder) {
                 int sampleRate;
                 switch (format.AudioCodecType) {
+                    case AudioType.G722:
                     case AudioType.Speex_Wideband:
                         sampleRate = 16000;
                         break;
                     case AudioType.L16:
                         sampleRate = format.SampleRate;
                         break;
+                    // G.726 codes 8000 Hz speech at each of its bit rates.
                     case AudioType.G726_16:
-                        sampleRate = 16000;
-                        break;
                     case AudioType.G726_24:
-                        sampleRate = 24000;
-                        break;
                     case AudioType.G726_32:
-                        sampleRate = 32000;
-                        break;
                     case AudioType.G726_40:
-                        sampleRate = 40000;
+                        sampleRate = 8000;
                         break;
                     case AudioType.Speex_Ultrawideband:
                         sampleRate = 32000;

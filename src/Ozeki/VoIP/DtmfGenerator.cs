@@ -85,9 +85,8 @@ namespace Ozeki.VoIP
 
             for (int i = 0; i < result1.Length; i++)
             {
-                // The sum is unchecked short arithmetic, so a pair of loud samples wraps around
-                // instead of clipping.
-                result1[i] += result2[i];
+                // A pair of loud samples is clipped to the 16-bit range.
+                result1[i] = (short)Math.Max(short.MinValue, Math.Min(short.MaxValue, result1[i] + result2[i]));
             }
 
             return Converters.ToByteArray(result1);

@@ -323,7 +323,7 @@ namespace Ozeki.Media.Audio
         {
             List<DeviceInfo> result = new List<DeviceInfo>();
 
-            int devCount = WaveInterop.waveInGetNumDevs();
+            int devCount = WaveInterop.waveOutGetNumDevs();
 
             for (int i = 0; i < devCount; i++)
             {
@@ -341,7 +341,7 @@ namespace Ozeki.Media.Audio
                         SupportedWaveFormats = deviceCaps.dwFormats,
                         DriverVersion = deviceCaps.vDriverVersion,
                         ProductName = deviceCaps.szPname,
-                        Type = DeviceType.Recording
+                        Type = DeviceType.Playback
                     };
 
                     result.Add(deviceInfo);

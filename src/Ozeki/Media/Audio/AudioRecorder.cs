@@ -222,7 +222,8 @@ namespace Ozeki.Media.Audio
 
         /// <summary>
         /// Waits for the next buffer in the ring and hands its data to _doneProc unless shutdown
-        /// has begun. It then requeues the buffer, so a slow handler delays refilling.
+        /// has begun. It then requeues the buffer, so a slow handler delays refilling; once
+        /// shutdown has begun the buffer is not requeued, so it can be freed.
         /// </summary>
         private void ThreadProc()
         {
@@ -233,7 +234,8 @@ namespace Ozeki.Media.Audio
                 {
                     _doneProc(currentBuffer.Data, currentBuffer.Size);
                 }
-                currentBuffer.Record();
+                if (!_finished)
+                    currentBuffer.Record();
             }
         }
 

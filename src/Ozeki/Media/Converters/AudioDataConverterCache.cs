@@ -1,6 +1,7 @@
 namespace Ozeki.Media.Converters
 {
     using System.Collections.Generic;
+    using System.Linq;
     using System.Threading;
     using Ozeki.Common;
     using Ozeki.Media.Audio;
@@ -76,7 +77,7 @@ namespace Ozeki.Media.Converters
                 return;
             }
 
-            foreach (var intermediateDictionary in this.acmConverters)
+            foreach (var intermediateDictionary in this.acmConverters.Concat(this.dmoConverters))
             {
                 foreach (var converter in intermediateDictionary.Value)
                 {

@@ -57,9 +57,13 @@ namespace Ozeki.Media.Converters
 			if (Interlocked.Exchange(ref disposed, 1) != 0)
 				return;
 
-			foreach (KeyValuePair<AudioFormat, IAudioDecoder> pair2 in decoders)
+			// Under the lock, so a Decode adding a decoder finishes first.
+			lock (decoders)
 			{
-				pair2.Value.Dispose();
+				foreach (KeyValuePair<AudioFormat, IAudioDecoder> pair2 in decoders)
+				{
+					pair2.Value.Dispose();
+				}
 			}
 			base.Dispose(disposing);
 		}

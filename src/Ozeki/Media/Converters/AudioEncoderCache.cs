@@ -52,9 +52,12 @@ namespace Ozeki.Media.Converters
 			if (Interlocked.Exchange(ref disposed, 1) != 0)
 				return;
 
-			foreach (KeyValuePair<AudioFormat, IAudioEncoder> pair in encoders)
+			lock (encoders)
 			{
-				pair.Value.Dispose();
+				foreach (KeyValuePair<AudioFormat, IAudioEncoder> pair in encoders)
+				{
+					pair.Value.Dispose();
+				}
 			}
 			base.Dispose(disposing);
 		}

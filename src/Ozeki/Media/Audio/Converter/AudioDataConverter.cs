@@ -51,7 +51,8 @@ namespace Ozeki.Media.Audio.Converter
             if (bytesToBeConverted % blockAlign != 0)
                 bytesToBeConverted -= bytesToBeConverted % blockAlign;
 
-            while (total < bytesToBeConverted)
+            // Counts the source bytes read, as the destination may be larger than the source.
+            while (memoryStream.Position < bytesToBeConverted)
             {
                 // Each pass reads no more than the codec's source buffer holds.
                 int sourceBytes = Math.Min(converter.SourceBuffer.Length, result.Length);

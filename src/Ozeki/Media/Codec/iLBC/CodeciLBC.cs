@@ -82,11 +82,11 @@ namespace Ozeki.Media.Codec.iLBC
             lock (_decSync) {
                 // The decoder follows the sender's mode. A 50-byte payload in 20 ms mode switches
                 // to 30 ms, and a 38-byte payload in 30 ms mode switches to 20 ms. The switch also
-                // changes the mode Encode uses.
+                // changes the mode Encode uses, so it waits for an Encode in progress.
                 if (_mode == 20 && data.Length == 50) {
-                    ReInit(30);
+                    lock (_encSync) ReInit(30);
                 } else if (_mode == 30 && data.Length == 38) {
-                    ReInit(20);
+                    lock (_encSync) ReInit(20);
                 }
                 IntPtr decodedPtr;
                 int length = NativeAPI.ILBCDecode(instance, data, data.Length, out decodedPtr);
