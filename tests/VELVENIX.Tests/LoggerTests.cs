@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using Ozeki.Common.Logger;
+using Ozeki.Common.SysLog;
 using Xunit;
 
 namespace VELVENIX.Tests
@@ -42,6 +43,20 @@ namespace VELVENIX.Tests
             try { new ConsoleLogger().Append(target.Events[0]); }
             finally { Console.SetOut(original); }
             Assert.StartsWith("Name 7 ", output.ToString());
+        }
+
+        [Fact]
+        public void FullLogFileRotatesWithTheMessageAndSysLogHeadersTellTheHour()
+        {
+            string directory = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(directory);
+            File.WriteAllBytes(Path.Combine(directory, "log1.txt"), new byte[4 * 1024 * 1024]);
+            var rotator = new LogRotator(directory);
+            rotator.Append(new LogEvent(LogType.Message, LogLevel.Warning, "X", 1, "next"));
+            rotator.Close();
+            Assert.Equal(new[] { "next" }, File.ReadAllLines(Path.Combine(directory, "log2.txt")));
+
+            Assert.EndsWith(" 14:07:09 host", new SysHeader("host", new DateTime(2026, 3, 5, 14, 7, 9)).ToString());
         }
 
         [Fact]

@@ -20,7 +20,8 @@ namespace Ozeki.Common
         {
             // Two bytes make one sample, so 6 bytes give 3 shorts.
             var toShortArray = new short[array.Length / 2];
-            System.Buffer.BlockCopy(array, 0, toShortArray, 0, array.Length);
+            // An odd trailing byte is left out.
+            System.Buffer.BlockCopy(array, 0, toShortArray, 0, toShortArray.Length * 2);
             return toShortArray;
         }
 

@@ -88,10 +88,17 @@ namespace Ozeki.Common.Logger
             {
                 return;
             }
-            // Append after Close throws, because the writer is already closed.
-            stream.WriteLine(logEvent.Message);
-            // Flushing every line puts each entry on disk even if the process ends before Close.
-            stream.Flush();
+            // A write error, or an Append after Close, sets failed, so later events are skipped.
+            try
+            {
+                stream.WriteLine(logEvent.Message);
+                // Flushing every line puts each entry on disk even if the process ends before Close.
+                stream.Flush();
+            }
+            catch (Exception)
+            {
+                failed = true;
+            }
         }
     }
 }

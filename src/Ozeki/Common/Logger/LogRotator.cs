@@ -105,9 +105,12 @@ namespace Ozeki.Common.Logger
             }
             else
             {
+                // The message opens the new file.
                 stream.Close();
                 number++;
                 CreateLogFile();
+                stream.WriteLine(logEvent.Message);
+                stream.Flush();
             }
         }
     }

@@ -48,13 +48,13 @@ namespace Ozeki.Common.Parser
 
         protected bool LookaheadChar(char c)
         {
-            if (Idx + 1 > Length) return false;
+            if (Idx + 1 >= Length) return false;
             return Data[Idx + 1] == c;
         }
 
         public bool IsChar(char c)
         {
-            if (Idx > Length) return false;
+            if (Idx >= Length) return false;
             return Data[Idx] == c;
         }
 
@@ -69,7 +69,7 @@ namespace Ozeki.Common.Parser
             {
                 return;
             }
-            while (Data[idx] == ' ')
+            while (idx < Length && Data[idx] == ' ')
             {
                 idx++;
             }
@@ -80,7 +80,7 @@ namespace Ozeki.Common.Parser
         protected void SkipWhiteSpaces()
         {
             int idx = Idx;
-            while (Data[idx] == ' ' || Data[idx] == '\r' || Data[idx] == '\n' || Data[idx] == '\t')
+            while (idx < Length && (Data[idx] == ' ' || Data[idx] == '\r' || Data[idx] == '\n' || Data[idx] == '\t'))
             {
                 idx++;
             }
@@ -202,7 +202,7 @@ namespace Ozeki.Common.Parser
             }
             int i = 0;
             int sLen = s.Length;
-            while (i < sLen && Char.ToLower(Data[Idx + i]) == s[i])
+            while (i < sLen && Idx + i < Length && Char.ToLower(Data[Idx + i]) == s[i])
             {
                 i++;
             }
@@ -291,7 +291,7 @@ namespace Ozeki.Common.Parser
         /// </summary>
         public bool PCrLf()
         {
-            if (Idx >= Length)
+            if (Idx + 1 >= Length)
             {
                 return false;
             }
@@ -421,7 +421,7 @@ namespace Ozeki.Common.Parser
             try
             {
                 string value = Data.Substring(Idx, dataLength);
-                Idx = dataLength;
+                Idx += dataLength;
                 history.Push(Idx);
                 return value;
             }

@@ -19,9 +19,9 @@ namespace Ozeki.Common.SysLog
 
         public override string ToString()
         {
-            // Month, day and time, then the host, for example "Mar 05 02:07:09 host". Month names
-            // follow the current culture.
-            return string.Format("{0} {1}", timeStamp.ToString("MMM dd hh:mm:ss"), hostName);
+            // Month, day and 24-hour time, then the host, for example "Mar 05 14:07:09 host". Month
+            // names follow the current culture.
+            return string.Format("{0} {1}", timeStamp.ToString("MMM dd HH:mm:ss"), hostName);
         }
     }
 }

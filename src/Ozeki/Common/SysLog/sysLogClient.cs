@@ -52,8 +52,8 @@ namespace Ozeki.Common.SysLog
 
         public void Close()
         {
-            if (client.IsActive)
-                client.Close();
+            // Closed whether or not a send ever connected it, so the bound socket is released.
+            client.Close();
         }
     }
 }
