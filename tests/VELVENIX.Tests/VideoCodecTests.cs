@@ -3,11 +3,13 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using Ozeki.Common.Exceptions;
 using Ozeki.IPPWrapper.Util;
 using Ozeki.Media;
 using Ozeki.Media.Codec.H263;
 using Ozeki.Media.Codec.H264;
+using Ozeki.Media.MediaHandlers;
 using Ozeki.Media.Video;
 using Xunit;
 
@@ -110,6 +112,17 @@ namespace VELVENIX.Tests
         }
 
         [Fact]
+        public void HighProfileSpsWithScalingListsGivesItsSize()
+        {
+            // Scaling lists 0 (16 deltas), 1 (ended by its first delta) and 6 (64 deltas), then
+            // 20 by 15 macroblocks.
+            var sps = new H264Sps(new byte[] { 0x67, 0x64, 0x00, 0x1e, 0xad, 0x84, 0x3f, 0xff, 0xc2, 0x21, 0xff, 0xff, 0xff, 0xff, 0xff, 0xff, 0xff, 0xff, 0x74, 0x0a, 0x0f, 0xc8 });
+            Assert.Equal(100u, sps.ProfileIdc);
+            Assert.Equal(320u, sps.Width);
+            Assert.Equal(240u, sps.Height);
+        }
+
+        [Fact]
         public void H264DecoderPutsSlicesOfFFmpegStreamTogether()
         {
             string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".h264");
@@ -167,9 +180,10 @@ namespace VELVENIX.Tests
         [Fact]
         public void H264EncoderAndMpeg4DecoderWorkOnVideoData()
         {
-            using (var encoder = new H264Encoder())
+            var encoder = new H264Encoder();
+            VideoData raw = MediaCoreTests.Frame(160, 120, (x, y) => (byte)x);
+            using (encoder)
             {
-                VideoData raw = MediaCoreTests.Frame(160, 120, (x, y) => (byte)x);
                 VideoData encoded = encoder.Encode(raw);
                 Assert.Equal(VideoType.H264, encoded.Format.CodecType);
                 Assert.Equal(new Resolution(160, 120), encoded.Format.Resolution);
@@ -179,6 +193,8 @@ namespace VELVENIX.Tests
                 using (var decoder = new H264Decoder())
                     Assert.True(MeanDifference(raw.Data, decoder.Decode(encoded).Data) < 8);
             }
+            Assert.Null(encoder.Encode(raw.Data));
+            Assert.Null(encoder.Encode(raw));
 
             string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".m4v");
             Run("ffmpeg", "-v error -f lavfi -i testsrc=size=160x120:rate=10 -frames:v 5 -c:v mpeg4 -f m4v " + file);
@@ -223,6 +239,37 @@ namespace VELVENIX.Tests
             Assert.Equal(VideoType.H264, H264VideoFormat.GetSupportedVideoFormats(H264Profile.Baseline, 5, 0, 0, 0, VideoQuality.Low).Single().CodecType);
             Assert.Equal(H264Profile.Baseline, H264ProfileEx.FromHexProfileId("42"));
             Assert.Equal(H264Profile.High, H264ProfileEx.FromHexProfileId("64"));
+        }
+
+        [Fact]
+        public void PlayerWrapperPlaysOnlyTheNewestFileAndResumesFromPause()
+        {
+            string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".avi");
+            Run("ffmpeg", "-v error -f lavfi -i testsrc=size=160x120:rate=10 -t 3 -c:v mpeg4 " + file);
+            var wrapper = new VideoPlayerWrapper();
+            var receiver = new ConnectorTests.TestVideoReceiver();
+            using (var first = new AVReader(file))
+            using (var second = new AVReader(file))
+            using (var connector = new MediaConnector())
+            {
+                connector.Connect(wrapper, receiver);
+                wrapper.Init(first);
+                wrapper.Start();
+                Thread.Sleep(300);
+                wrapper.Init(second);
+                wrapper.Start();
+                wrapper.Pause();
+                wrapper.Start();
+                Assert.False(wrapper.IsPaused);
+                Thread.Sleep(300);
+                wrapper.Stop();
+                Thread.Sleep(200);
+                int frames = receiver.Received.Count;
+                Assert.True(frames > 0);
+                Thread.Sleep(400);
+                Assert.Equal(frames, receiver.Received.Count);
+                wrapper.Dispose();
+            }
         }
 
         [Fact]

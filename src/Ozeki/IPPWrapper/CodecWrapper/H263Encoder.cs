@@ -62,9 +62,16 @@ namespace Ozeki.Media.Codec.H263
             // Guards against a second release when Dispose and the finalizer both run.
             if (Interlocked.Exchange(ref this.cleanedUp, 1) != 0) return;
 
-            if (this.instance != IntPtr.Zero)
+            // Under the lock, so an Encode in progress finishes first; no size is left for a later
+            // Encode.
+            lock (this.sync)
             {
-                NativeAPI.ReleaseH263Encoder(this.instance);
+                if (this.instance != IntPtr.Zero)
+                {
+                    NativeAPI.ReleaseH263Encoder(this.instance);
+                }
+                this.CurrentHeight = 0;
+                this.CurrentWidth = 0;
             }
         }
 
@@ -128,42 +135,51 @@ namespace Ozeki.Media.Codec.H263
         /// </summary>
         public bool Init(int width, int height, double frameRate, double bitsPerPixel)
         {
-            if (CurrentHeight != height || CurrentWidth != width || !this.isInitialized || FrameRate != frameRate || BitsPerPixel != bitsPerPixel)
+            lock (this.sync)
             {
-                // If the new native instance fails to initialize, the old size is still reported
-                // while the instance is not ready.
-                if (this.isInitialized)
+                if (this.cleanedUp != 0) return false;
+                if (CurrentHeight != height || CurrentWidth != width || !this.isInitialized || FrameRate != frameRate || BitsPerPixel != bitsPerPixel)
                 {
-                    NativeAPI.ReleaseH263Encoder(this.instance);
-                    this.instance = NativeAPI.CreateH263Encoder();
-                    if (NativeAPI.H263EncoderInit(this.instance, width, height, frameRate, bitsPerPixel) == StatusCode.Ok)
+                    // Under the lock, so an Encode in progress finishes before the instance is
+                    // released.
+                    if (this.isInitialized)
                     {
-                        this.CurrentHeight = height;
-                        this.CurrentWidth = width;
-                        this.FrameRate = frameRate;
-                        this.BitsPerPixel = bitsPerPixel;
-                        return true;
+                        NativeAPI.ReleaseH263Encoder(this.instance);
+                        this.instance = NativeAPI.CreateH263Encoder();
+                        if (NativeAPI.H263EncoderInit(this.instance, width, height, frameRate, bitsPerPixel) == StatusCode.Ok)
+                        {
+                            this.CurrentHeight = height;
+                            this.CurrentWidth = width;
+                            this.FrameRate = frameRate;
+                            this.BitsPerPixel = bitsPerPixel;
+                            return true;
+                        }
+                        else
+                        {
+                            // Nothing is reported as ready, so Encode returns null and the next
+                            // Init sets the fresh instance up.
+                            this.isInitialized = false;
+                            this.CurrentHeight = 0;
+                            this.CurrentWidth = 0;
+                            return false;
+                        }
                     }
                     else
                     {
-                        return false;
+                        if (NativeAPI.H263EncoderInit(this.instance, width, height, frameRate, bitsPerPixel) == StatusCode.Ok)
+                        {
+                            this.isInitialized = true;
+                            this.CurrentHeight = height;
+                            this.CurrentWidth = width;
+                            this.FrameRate = frameRate;
+                            this.BitsPerPixel = bitsPerPixel;
+                            return true;
+                        }
                     }
                 }
-                else
-                {
-                    if (NativeAPI.H263EncoderInit(this.instance, width, height, frameRate, bitsPerPixel) == StatusCode.Ok)
-                    {
-                        this.isInitialized = true;
-                        this.CurrentHeight = height;
-                        this.CurrentWidth = width;
-                        this.FrameRate = frameRate;
-                        this.BitsPerPixel = bitsPerPixel;
-                        return true;
-                    }
-                }
-            }
 
-            return false;
+                return false;
+            }
         }
 
 

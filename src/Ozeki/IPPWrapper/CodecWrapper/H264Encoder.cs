@@ -35,9 +35,16 @@ namespace Ozeki.IPPWrapper.CodecWrapper
         {
             if (Interlocked.Exchange(ref this.cleanedUp, 1) != 0) return;
 
-            if (this.instance != IntPtr.Zero)
+            // Under the lock, so an Encode in progress finishes first; no size is left for a later
+            // Encode.
+            lock (this.sync)
             {
-                NativeAPI.ReleaseH264Encoder(this.instance);
+                if (this.instance != IntPtr.Zero)
+                {
+                    NativeAPI.ReleaseH264Encoder(this.instance);
+                }
+                this.CurrentHeight = 0;
+                this.CurrentWidth = 0;
             }
         }
 
@@ -97,52 +104,61 @@ namespace Ozeki.IPPWrapper.CodecWrapper
         /// </summary>
         public bool Init(int width, int height, double frameRate, double bitsPerPixel)
         {
-            if (CurrentHeight != height ||
-                CurrentWidth != width ||
-                !this.isInitialized ||
-                BitsPerPixel != bitsPerPixel ||
-                FrameRate != frameRate)
+            lock (this.sync)
             {
-                var videoStreamInfo = new VideoStreamInfo();
-                // The native stream info gets half the requested frame rate, for example 30
-                // becomes 15, while FrameRate still reports the requested rate.
-                videoStreamInfo.FrameRate = frameRate / 2;
-                videoStreamInfo.Height = height;
-                videoStreamInfo.Width = width;
-                if (this.isInitialized)
+                if (this.cleanedUp != 0) return false;
+                if (CurrentHeight != height ||
+                    CurrentWidth != width ||
+                    !this.isInitialized ||
+                    BitsPerPixel != bitsPerPixel ||
+                    FrameRate != frameRate)
                 {
-                    NativeAPI.ReleaseH264Encoder(this.instance);
-                    this.instance = NativeAPI.CreateH264Encoder();
-
-                    // 66 and 31 are passed unchanged to the native setup, together with the bits
-                    // per pixel.
-                    if (NativeAPI.H264EncoderInit(this.instance, videoStreamInfo, bitsPerPixel, 66, 31) == StatusCode.Ok)
+                    var videoStreamInfo = new VideoStreamInfo();
+                    // The native stream info gets half the requested frame rate, for example 30
+                    // becomes 15, while FrameRate still reports the requested rate.
+                    videoStreamInfo.FrameRate = frameRate / 2;
+                    videoStreamInfo.Height = height;
+                    videoStreamInfo.Width = width;
+                    if (this.isInitialized)
                     {
-                        this.CurrentHeight = height;
-                        this.CurrentWidth = width;
-                        this.BitsPerPixel = bitsPerPixel;
-                        this.FrameRate = frameRate;
-                        return true;
+                        NativeAPI.ReleaseH264Encoder(this.instance);
+                        this.instance = NativeAPI.CreateH264Encoder();
+
+                        // 66 and 31 are passed unchanged to the native setup, together with the bits
+                        // per pixel.
+                        if (NativeAPI.H264EncoderInit(this.instance, videoStreamInfo, bitsPerPixel, 66, 31) == StatusCode.Ok)
+                        {
+                            this.CurrentHeight = height;
+                            this.CurrentWidth = width;
+                            this.BitsPerPixel = bitsPerPixel;
+                            this.FrameRate = frameRate;
+                            return true;
+                        }
+                        else
+                        {
+                            // Nothing is reported as ready, so Encode returns null and the next
+                            // Init sets the fresh instance up.
+                            this.isInitialized = false;
+                            this.CurrentHeight = 0;
+                            this.CurrentWidth = 0;
+                            return false;
+                        }
                     }
                     else
                     {
-                        return false;
+                        if (NativeAPI.H264EncoderInit(this.instance, videoStreamInfo, bitsPerPixel, 66, 31) == StatusCode.Ok)
+                        {
+                            this.isInitialized = true;
+                            this.CurrentHeight = height;
+                            this.CurrentWidth = width;
+                            this.BitsPerPixel = bitsPerPixel;
+                            this.FrameRate = frameRate;
+                            return true;
+                        }
                     }
                 }
-                else
-                {
-                    if (NativeAPI.H264EncoderInit(this.instance, videoStreamInfo, bitsPerPixel, 66, 31) == StatusCode.Ok)
-                    {
-                        this.isInitialized = true;
-                        this.CurrentHeight = height;
-                        this.CurrentWidth = width;
-                        this.BitsPerPixel = bitsPerPixel;
-                        this.FrameRate = frameRate;
-                        return true;
-                    }
-                }
+                return false;
             }
-            return false;
         }
     }
 }

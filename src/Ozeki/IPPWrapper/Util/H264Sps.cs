@@ -128,7 +128,13 @@ namespace Ozeki.IPPWrapper.Util
                     int maxi = (chroma_format_idc != 3) ? 8 : 12;
                     for (int i = 0; i < maxi; i++)
                     {
-                        reader.ReadUnsignedBits(1);
+                        // A list that is present is read through: the first six hold 16 values,
+                        // the rest 64, each a delta on the last until one makes the next scale 0.
+                        if (reader.ReadUnsignedBits(1) == 1)
+                        {
+                            for (int j = 0, scale = 8; j < (i < 6 ? 16 : 64) && scale != 0; j++)
+                                scale = (scale + reader.ReadSignedGolomb() + 256) % 256;
+                        }
                     }
                 }
             }

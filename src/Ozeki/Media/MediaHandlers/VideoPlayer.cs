@@ -38,12 +38,13 @@ namespace Ozeki.Media.MediaHandlers
 		public void Start()
 		{
 			// A second Start is ignored unless the player is paused, in which case the timer is
-			// restarted.
+			// restarted and the player is no longer paused.
 			if (Interlocked.Exchange(ref isStarted, 1) != 0 && IsPaused == false)
 			{
 				return;
 			}
 
+			IsPaused = false;
 			this.fpsTimer.Start();
 		}
 
@@ -123,15 +124,14 @@ namespace Ozeki.Media.MediaHandlers
 			}
 
 			// No frame means end of stream, so playback stops and Stopped is raised instead of
-			// sending data.
+			// sending data; a Stop that came first has raised it already.
 			if (bytes == null)
 			{
 				wasStopped = InternalStop();
-			}
-
-			if (wasStopped)
-			{
-				OnStopped();	
+				if (wasStopped)
+				{
+					OnStopped();
+				}
 				return;
 			}
 

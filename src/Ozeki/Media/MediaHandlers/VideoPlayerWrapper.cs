@@ -57,7 +57,8 @@ namespace Ozeki.Media.MediaHandlers
 			lock (sync)
 			{
 				// Each Init makes a new inner player, and only the newest one is connected to this
-				// wrapper.
+				// wrapper: the player of an earlier Init is released first.
+				Dispose();
 				this.InnerVideoPlayer = new VideoPlayer();
 
 				this.InnerVideoPlayer.Stopped += new EventHandler(InnerVideoPlayer_Stopped);

@@ -92,7 +92,7 @@ namespace Ozeki.Media.Video
                 lock (sync)
                 {
                     VideoPacket packet;
-                    if (NativeAPI.GetNextVideoData(instance, out packet) != Status.Success)
+                    if (disposed == 1 || NativeAPI.GetNextVideoData(instance, out packet) != Status.Success)
                     {
                         return null;
                     }
@@ -129,7 +129,7 @@ namespace Ozeki.Media.Video
                 lock (sync)
                 {
                     AudioPacket packet;
-                    if (NativeAPI.GetNextAudioData(instance, out packet) != Status.Success)
+                    if (disposed == 1 || NativeAPI.GetNextAudioData(instance, out packet) != Status.Success)
                     {
                         return null;
                     }
@@ -159,13 +159,17 @@ namespace Ozeki.Media.Video
         protected virtual void Dispose(bool disposing)
         {
             // Exchange makes release run once even if Dispose and the finalizer or two threads
-            // race.
+            // race. The lock lets a read in progress finish; a read waiting for it then sees the
+            // reader disposed.
             if (Interlocked.Exchange(ref disposed, 1) != 0)
             {
                 return;
             }
 
-            NativeAPI.ReleaseReader(instance);
+            lock (sync)
+            {
+                NativeAPI.ReleaseReader(instance);
+            }
         }
 
         #endregion;

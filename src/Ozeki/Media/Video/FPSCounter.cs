@@ -22,10 +22,8 @@ namespace Ozeki.Media.Video
 
         private void Timer_Elapsed(object sender, ElapsedEventArgs e)
         {
-            // Count read before the reset, so increments landing between the two lines are dropped
-            // from both seconds.
-            FrameRate = _frames;
-            Interlocked.Exchange(ref _frames, 0);
+            // Read and reset in one step, so no increment is lost between them.
+            FrameRate = Interlocked.Exchange(ref _frames, 0);
         }
 
         public void Update()

@@ -61,9 +61,13 @@ namespace Ozeki.Media.Video
             VideoDeviceInfo info = obj as VideoDeviceInfo;
             if (info == null) return false;
             // Equality depends only on the moniker string, so two instances with different
-            // DeviceID or Name are equal if they refer to the same device. GetHashCode is not
-            // overridden to match, so equal instances may hash differently.
+            // DeviceID or Name are equal if they refer to the same device. GetHashCode follows it.
             return MonikerString.Equals(info.MonikerString);
+        }
+
+        public override int GetHashCode()
+        {
+            return MonikerString.GetHashCode();
         }
     }
 }

@@ -68,8 +68,13 @@ namespace Ozeki.Media.Codec.H264
             if (Interlocked.Exchange(ref cleanedUp, 1) != 0)
                 return;
             logger.Log(LogLevel.Debug, 0, string.Format("Codec cleanup"));
-            if (instance != IntPtr.Zero)
-                NativeAPI.ReleaseH264Encoder(instance);
+            // Under the lock, so an Encode in progress finishes first, and a later one finds the
+            // encoder not initialized.
+            lock (sync) {
+                if (instance != IntPtr.Zero)
+                    NativeAPI.ReleaseH264Encoder(instance);
+                isInitialized = false;
+            }
 			bitrateTimer.Stop();
         }
 
@@ -119,6 +124,9 @@ namespace Ozeki.Media.Codec.H264
 
         public bool Init(int width, int height, double frameRate, int bitrate, H264Profile profile, int level) {
             lock (sync) {
+                // A released encoder is not set up again.
+                if (cleanedUp != 0)
+                    return false;
                 if (isInitialized) {
                     if (!PicParamsChanged(width, height, frameRate, bitrate, profile, level)) {
                         logger.Log(LogLevel.Warning, 0, "Reinitialization requested, but there is no need for reinitialization");

@@ -48,8 +48,15 @@ namespace Ozeki.Media.MediaHandlers.Video
             if (Interlocked.Exchange(ref cleanedUp, 1) > 0)
                 return;
 
-            if (instance != IntPtr.Zero)
-                NativeAPI.ReleaseH264Encoder(instance);
+            // Under the lock, so an Encode in progress finishes first; no size is left for a later
+            // Encode.
+            lock (sync)
+            {
+                if (instance != IntPtr.Zero)
+                    NativeAPI.ReleaseH264Encoder(instance);
+                this.CurrentHeight = 0;
+                this.CurrentWidth = 0;
+            }
         }
 
         #endregion
@@ -89,46 +96,55 @@ namespace Ozeki.Media.MediaHandlers.Video
         /// </summary>
         public bool Init(int width, int height, double frameRate, double bitsPerPixel)
         {
-            if (CurrentHeight != height || CurrentWidth != width || !isInitialized || BitsPerPixel != bitsPerPixel || FrameRate != frameRate)
+            lock (sync)
             {
-                // Changing any setting after a successful init releases the encoder and creates a
-                // new native one. The Current values and the others are updated only when the new
-                // init succeeds.
-                if (isInitialized)
+                if (cleanedUp != 0) return false;
+                if (CurrentHeight != height || CurrentWidth != width || !isInitialized || BitsPerPixel != bitsPerPixel || FrameRate != frameRate)
                 {
-                    NativeAPI.ReleaseH264Encoder(instance);
-                    instance = NativeAPI.CreateH264Encoder();
-
-                    if (NativeAPI.H264EncoderInit(instance, width, height, frameRate, bitsPerPixel) == Status.H264_Status_OK)
+                    // Changing any setting after a successful init releases the encoder and creates a
+                    // new native one. The Current values and the others are updated only when the new
+                    // init succeeds; a failed one leaves the encoder not initialized.
+                    if (isInitialized)
                     {
-                        this.CurrentHeight = height;
-                        this.CurrentWidth = width;
-                        this.BitsPerPixel = bitsPerPixel;
-                        this.FrameRate = frameRate;
+                        NativeAPI.ReleaseH264Encoder(instance);
+                        instance = NativeAPI.CreateH264Encoder();
 
-                        return true;
+                        if (NativeAPI.H264EncoderInit(instance, width, height, frameRate, bitsPerPixel) == Status.H264_Status_OK)
+                        {
+                            this.CurrentHeight = height;
+                            this.CurrentWidth = width;
+                            this.BitsPerPixel = bitsPerPixel;
+                            this.FrameRate = frameRate;
+
+                            return true;
+                        }
+                        else
+                        {
+                            // Nothing is reported as ready, so Encode returns null and the next
+                            // Init sets the fresh instance up.
+                            isInitialized = false;
+                            this.CurrentHeight = 0;
+                            this.CurrentWidth = 0;
+                            return false;
+                        }
                     }
                     else
                     {
-                        return false;
-                    }
-                }
-                else
-                {
-                    if (NativeAPI.H264EncoderInit(instance, width, height, frameRate, bitsPerPixel) == Status.H264_Status_OK)
-                    {
-                        this.isInitialized = true;
-                        this.CurrentHeight = height;
-                        this.CurrentWidth = width;
-                        this.BitsPerPixel = bitsPerPixel;
-                        this.FrameRate = frameRate;
+                        if (NativeAPI.H264EncoderInit(instance, width, height, frameRate, bitsPerPixel) == Status.H264_Status_OK)
+                        {
+                            this.isInitialized = true;
+                            this.CurrentHeight = height;
+                            this.CurrentWidth = width;
+                            this.BitsPerPixel = bitsPerPixel;
+                            this.FrameRate = frameRate;
 
-                        return true;
+                            return true;
+                        }
                     }
                 }
+
+                return false;
             }
-
-            return false;
         }
     }
 }

@@ -10,10 +10,10 @@ namespace Ozeki.Media.MediaHandlers.Video
     /// </summary>
     internal class VideoSource : VideoHandler
     {
-        protected override void DataReceived(object sender, VoIPEventArgs<VideoData> e)
+        public override void OnDataReceived(object sender, VideoData data)
         {
             // Each received frame is forwarded unchanged.
-            SendData(e.Item);
+            SendData(data);
         }
     }
 
