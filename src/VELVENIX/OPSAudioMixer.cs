@@ -146,13 +146,20 @@ namespace VELVENIX
             }
             if (disposing)
             {
-                if (encoder != null)
+                // Under their locks, so a frame being encoded or decoded finishes first.
+                lock (encoderSync)
                 {
-                    encoder.Dispose();
+                    if (encoder != null)
+                    {
+                        encoder.Dispose();
+                    }
                 }
-                if (decoder != null)
+                lock (decoderSync)
                 {
-                    decoder.Dispose();
+                    if (decoder != null)
+                    {
+                        decoder.Dispose();
+                    }
                 }
             }
             base.Dispose(disposing);
@@ -166,9 +173,12 @@ namespace VELVENIX
                 return false;
             }
             // This flag enables sending in Encode, and the new codec type takes effect on the next
-            // encoded frame.
-            codecIsAlreadySet = true;
-            this.codecType = codecType;
+            // encoded frame; a frame being encoded is sent with the type it was encoded with.
+            lock (encoderSync)
+            {
+                codecIsAlreadySet = true;
+                this.codecType = codecType;
+            }
             return true;
         }
     }

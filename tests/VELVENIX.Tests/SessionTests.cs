@@ -1,7 +1,10 @@
 using System;
+using System.IO;
+using System.Runtime.Serialization;
 using Ozeki.Media.Session;
 using Ozeki.VoIP;
 using VELVENIXCommon.Model.Call;
+using VELVENIXCommon.Model.Config;
 using Xunit;
 using static Ozeki.Media.Session.CommunicationMode;
 
@@ -80,6 +83,19 @@ namespace VELVENIX.Tests
             Assert.Equal("D", DtmfNamedEventConverter.DtmfNamedEventsToString(DtmfNamedEvents.DtmfD));
             Assert.Equal("5", DtmfNamedEventConverter.DtmfNamedEventsToString(5));
             Assert.Equal(DtmfNamedEvents.DtmfA, DtmfNamedEventConverter.FromInt(12));
+        }
+
+        [Fact]
+        public void IntroPromptTypesCrossTheServiceBoundary()
+        {
+            var serializer = new DataContractSerializer(typeof(IntroPromptType));
+            foreach (IntroPromptType type in new[] { IntroPromptType.File, IntroPromptType.Text })
+            {
+                var stream = new MemoryStream();
+                serializer.WriteObject(stream, type);
+                stream.Position = 0;
+                Assert.Equal(type, serializer.ReadObject(stream));
+            }
         }
     }
 }
