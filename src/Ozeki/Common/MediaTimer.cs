@@ -11,7 +11,7 @@ namespace Ozeki.Common
     public class MediaTimer : IDisposable
     {
         private readonly int interval;
-        private Thread thread;
+        private volatile Thread thread;
         private volatile bool running;
 
         public event EventHandler Tick;
@@ -36,12 +36,14 @@ namespace Ozeki.Common
             thread.Start();
         }
 
+        /// <summary>
+        /// Does not wait for a tick in progress, so a caller may stop the timer while it holds a
+        /// lock that the tick takes; that tick is its thread's last.
+        /// </summary>
         public void Stop()
         {
             running = false;
-            Thread current = thread;
-            if (current != null && current != Thread.CurrentThread)
-                current.Join();
+            thread = null;
         }
 
         public void Dispose()
@@ -53,7 +55,7 @@ namespace Ozeki.Common
         {
             Stopwatch clock = Stopwatch.StartNew();
             long next = interval;
-            while (running)
+            while (running && thread == Thread.CurrentThread)
             {
                 long wait = next - clock.ElapsedMilliseconds;
                 if (wait > 0)

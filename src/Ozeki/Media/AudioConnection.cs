@@ -175,8 +175,9 @@ namespace Ozeki.Media
                 this._initialized = false;
                 if (this._source.MediaFormat == null || this._destination.MediaFormat == null) return;
                 // Any earlier converter is disposed before a new one is made, so a reconfiguration
-                // does not leave native converters behind.
+                // does not leave native converters behind, nor a disposed one in use.
                 if (this._converter != null) this._converter.Dispose();
+                this._converter = null;
 
                 var sourceWaveFormat = this._source.MediaFormat.AsWaveFormat();
                 var destinationWaveForamt = this._destination.MediaFormat.AsWaveFormat();
