@@ -159,6 +159,12 @@ namespace VELVENIX.Tests
                 byte[] decoded = codec.Decode(encoded);
                 Assert.True(MeanDifference(picture, decoded) < 10);
                 Assert.Equal(144, codec.GetDecoderConfig().Height);
+
+                // A size the encoder refuses leaves it unready until a size is set again.
+                Assert.False(codec.SetEncoderConfig(170, 130, 15, 0.5));
+                Assert.Null(codec.Encode(picture));
+                Assert.True(codec.SetEncoderConfig(176, 144, 15, 0.5));
+                Assert.Equal(3, codec.Encode(picture)[0]);
             }
         }
 
