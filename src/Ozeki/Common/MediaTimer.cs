@@ -12,13 +12,12 @@ namespace Ozeki.Common
     {
         private readonly int interval;
         private volatile Thread thread;
-        private volatile bool running;
 
         public event EventHandler Tick;
 
         public bool IsStarted
         {
-            get { return running; }
+            get { return thread != null; }
         }
 
         /// <param name="interval">Milliseconds between two ticks.</param>
@@ -29,11 +28,11 @@ namespace Ozeki.Common
 
         public void Start()
         {
-            if (running)
+            if (thread != null)
                 return;
-            running = true;
-            thread = new Thread(Run) { IsBackground = true, Name = "MediaTimer" };
-            thread.Start();
+            var started = new Thread(Run) { IsBackground = true, Name = "MediaTimer" };
+            thread = started;
+            started.Start();
         }
 
         /// <summary>
@@ -42,7 +41,6 @@ namespace Ozeki.Common
         /// </summary>
         public void Stop()
         {
-            running = false;
             thread = null;
         }
 
@@ -55,7 +53,7 @@ namespace Ozeki.Common
         {
             Stopwatch clock = Stopwatch.StartNew();
             long next = interval;
-            while (running && thread == Thread.CurrentThread)
+            while (thread == Thread.CurrentThread)
             {
                 long wait = next - clock.ElapsedMilliseconds;
                 if (wait > 0)
