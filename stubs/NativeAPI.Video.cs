@@ -479,9 +479,11 @@ namespace Ozeki.IPPWrapper
             {
                 if (process == null)
                     continue;
-                // The process may end between the check and the kill.
+                // The process may end between the check and the kill; Mono then says it is not
+                // found.
                 try { if (!process.HasExited) process.Kill(); }
                 catch (InvalidOperationException) { }
+                catch (System.ComponentModel.Win32Exception) { }
                 process.Dispose();
             }
             videoOutput.Dispose();
