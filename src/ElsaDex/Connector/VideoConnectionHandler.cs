@@ -299,12 +299,12 @@ namespace ElsaDex.Connector {
                 return false;
             }
 
-            var firstFour = data.Data;
+            var bytes = data.Data;
             // Splitting is triggered only by the four-byte start code 00 00 00 01 at offset 0.
-            return firstFour[0] == 0x00 &&
-                firstFour[1] == 0x00 &&
-                firstFour[2] == 0x00 &&
-                firstFour[3] == 0x01;
+            return bytes[0] == 0x00 &&
+                bytes[1] == 0x00 &&
+                bytes[2] == 0x00 &&
+                bytes[3] == 0x01;
         }
 
         private static List<int> SearchPattern(byte[] data) {
@@ -331,9 +331,9 @@ namespace ElsaDex.Connector {
             var startPositions = SearchPattern(array);
 
             if (startPositions.Count == 0) {
-                var returnValue1 = new List<byte[]>(1);
-                returnValue1.Add(array);
-                return returnValue1;
+                var arrays = new List<byte[]>(1);
+                arrays.Add(array);
+                return arrays;
             }
 
             var returnValue = new List<byte[]>(startPositions.Count);
@@ -347,15 +347,15 @@ namespace ElsaDex.Connector {
                     length = startPositions[i + 1] - startpos;
                 }
 
-                var tmparray = new byte[length];
-                Array.Copy(array, startpos, tmparray, 0, length);
-                returnValue.Add(tmparray);
+                var newArray = new byte[length];
+                Array.Copy(array, startpos, newArray, 0, length);
+                returnValue.Add(newArray);
             }
 
             return returnValue;
         }
 
-        protected override void Dispose(bool disposable) {
+        protected override void Dispose(bool disposing) {
             if (Interlocked.Exchange(ref disposed, 1) != 0) {
                 return;
             }
@@ -365,7 +365,7 @@ namespace ElsaDex.Connector {
             this.decoderCache.Dispose();
             this.encoderCache.Dispose();
             this.converterCache.Dispose();
-            base.Dispose(disposable);
+            base.Dispose(disposing);
         }
     }
 }

@@ -87,7 +87,7 @@ namespace Ozeki.Connector
             // receivers.
             ConcurrentHashSet<VideoFormat> formats = FilterDuplicateFormats(preferredFormats);
 
-            Dictionary<IVideoReceiver, VideoFormat> formatsToLeftSupply = new Dictionary<IVideoReceiver, VideoFormat>();
+            Dictionary<IVideoReceiver, VideoFormat> selectedFormats = new Dictionary<IVideoReceiver, VideoFormat>();
             foreach (VideoFormat format in formats)
             {
                 VideoFormat codecFormat = CreateCodecFormat(format);
@@ -95,9 +95,9 @@ namespace Ozeki.Connector
                 {
                     // The ContainsKey check keeps the first matching target per receiver; later
                     // formats never overwrite it.
-                    if (format.Supports(preferredFormats[receiver]) && !formatsToLeftSupply.ContainsKey(receiver))
+                    if (format.Supports(preferredFormats[receiver]) && !selectedFormats.ContainsKey(receiver))
                     {
-                        formatsToLeftSupply[receiver] = codecFormat;
+                        selectedFormats[receiver] = codecFormat;
                     }
                 }
             }
@@ -106,11 +106,11 @@ namespace Ozeki.Connector
             // present, but these receivers are never in preferredFormats.
             foreach (IVideoReceiver receiver in receiversWithSupportedSourceFormat)
             {
-                formatsToLeftSupply.Add(receiver, null);
+                selectedFormats.Add(receiver, null);
             }
 
-            LogManager.LogWithCode(logger, 56035, new object[]{ sourceHandlerName, formatsToLeftSupply.Count });
-            return formatsToLeftSupply;
+            LogManager.LogWithCode(logger, 56035, new object[]{ sourceHandlerName, selectedFormats.Count });
+            return selectedFormats;
         }
 
         /// <summary>
@@ -144,11 +144,11 @@ namespace Ozeki.Connector
         /// </summary>
         private static ConcurrentHashSet<VideoFormat> FilterDuplicateFormats(Dictionary<IVideoReceiver, VideoFormat> optimalFormats)
         {
-            ConcurrentHashSet<VideoFormat> duplicatedFormats = new ConcurrentHashSet<VideoFormat>();
+            ConcurrentHashSet<VideoFormat> distinctFormats = new ConcurrentHashSet<VideoFormat>();
             foreach (VideoFormat format in optimalFormats.Values)
             {
                 bool isSupported = false;
-                foreach (VideoFormat accepted in duplicatedFormats)
+                foreach (VideoFormat accepted in distinctFormats)
                 {
                     if (format == accepted) { continue; }
 
@@ -156,8 +156,8 @@ namespace Ozeki.Connector
                     {
                         // Removing while enumerating relies on ConcurrentHashSet tolerating
                         // changes during iteration.
-                        duplicatedFormats.TryRemove(accepted);
-                        duplicatedFormats.TryAdd(format);
+                        distinctFormats.TryRemove(accepted);
+                        distinctFormats.TryAdd(format);
                         isSupported = true;
                     }
                     else if (accepted.Supports(format))
@@ -165,10 +165,10 @@ namespace Ozeki.Connector
                         isSupported = true;
                     }
                 }
-                if (!isSupported) { duplicatedFormats.TryAdd(format); }
+                if (!isSupported) { distinctFormats.TryAdd(format); }
             }
 
-            return duplicatedFormats;
+            return distinctFormats;
         }
         /// <summary>
         /// For each receiver picks its format that the most receivers can be served by; the strict

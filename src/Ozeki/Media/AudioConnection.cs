@@ -180,11 +180,11 @@ namespace Ozeki.Media
                 this._converter = null;
 
                 var sourceWaveFormat = this._source.MediaFormat.AsWaveFormat();
-                var destinationWaveForamt = this._destination.MediaFormat.AsWaveFormat();
+                var destinationWaveFormat = this._destination.MediaFormat.AsWaveFormat();
 
                 // Equal wave formats need no converter; the connection counts as ready and the
                 // data passes through as it is.
-                if (sourceWaveFormat.Equals(destinationWaveForamt))
+                if (sourceWaveFormat.Equals(destinationWaveFormat))
                 {
                     LogManager.LogWithCode(this._logger, 55001);
                     this._initialized = true;
@@ -192,7 +192,7 @@ namespace Ozeki.Media
                 }
 
                 var converterType = this.Destination.ConverterType;
-                this._converter = AudioDataConverterFactory.CreateConverter(converterType, sourceWaveFormat, destinationWaveForamt);
+                this._converter = AudioDataConverterFactory.CreateConverter(converterType, sourceWaveFormat, destinationWaveFormat);
                 if (this._converter == null)
                 {
                     LogManager.LogWithCode(this._logger, 55004);

@@ -95,9 +95,9 @@ namespace Ozeki.VoIP
         /// <summary>
         /// Sorts by magnitude in descending order; it never returns 0 for equal magnitudes.
         /// </summary>
-        private static Comparison<OzTuple<float, int>> ge = (tuple, tuple1) =>
+        private static Comparison<OzTuple<float, int>> byMagnitudeDescending = (tuple, other) =>
         {
-            return tuple.Item1 > tuple1.Item1 ? -1 :1;
+            return tuple.Item1 > other.Item1 ? -1 :1;
         };
 
         /// <summary>
@@ -115,7 +115,7 @@ namespace Ozeki.VoIP
                 result.Add(new OzTuple<float, int>(mag, item));
             }
 
-            result.Sort(ge);
+            result.Sort(byMagnitudeDescending);
             // If the second and third strongest tones differ by less than 0.01, no clear second
             // tone stands out, so no key is reported.
             if (result[1].Item1 - result[2].Item1 < 0.01f)

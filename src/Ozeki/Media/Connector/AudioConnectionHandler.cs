@@ -56,20 +56,19 @@ namespace Ozeki.Media.Connector
                     continue;
                 }
 
-                // Despite its name, true here means no cached form suited this receiver and a
-                // conversion is still needed.
-                bool hasNativeReceiveFormat = true;
+                // True until a cached form suits this receiver; then no conversion is needed.
+                bool needsConversion = true;
                 foreach (AudioData audioData in audioDataCache)
                 {
                     if (IsSupportedFormat(audioData, mediaReceiver))
                     {
                         mediaReceiver.OnDataReceived(sender, audioData);
-                        hasNativeReceiveFormat = false;
+                        needsConversion = false;
                         break;
                     }
                 }
 
-                if (hasNativeReceiveFormat)
+                if (needsConversion)
                 {
                     // The cache is extended, so the forms built for this receiver are offered to
                     // the later receivers too.
@@ -318,14 +317,14 @@ namespace Ozeki.Media.Connector
             return success;
         }
 
-        protected override void Dispose(bool disposable)
+        protected override void Dispose(bool disposing)
         {
             // Unsubscribed first, so the sender no longer calls into the disposed caches.
             mediaSender.MediaDataSent -= mediaSender_MediaDataSent;
             decoderCache.Dispose();
             encoderCache.Dispose();
             dataConverterCache.Dispose();
-            base.Dispose(disposable);
+            base.Dispose(disposing);
         }
     }
 }

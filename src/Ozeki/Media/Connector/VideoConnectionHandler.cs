@@ -406,7 +406,7 @@ namespace Ozeki.Media.Connector
             return result;
         }
 
-        protected override void Dispose(bool disposable)
+        protected override void Dispose(bool disposing)
         {
             if (Interlocked.Exchange(ref disposed, 1) != 0)
                 return;
@@ -417,7 +417,7 @@ namespace Ozeki.Media.Connector
             decoderCache.Dispose();
             encoderCache.Dispose();
             converterCache.Dispose();
-            base.Dispose(disposable);
+            base.Dispose(disposing);
         }
     }
 }

@@ -129,11 +129,11 @@ namespace Ozeki.Media.Connector
 
             if (destFormat as H264VideoFormat != null)
             {
-                H264VideoFormat tmpH264VideoFormat = destFormat as H264VideoFormat;
-                int costumBitrate = Ozeki.Media.Video.VideoQualityConverter.ConvertToBitrate(tmpH264VideoFormat.Quality, resolution.Width, resolution.Height, framerate);
-                if (bitrate == 0 || costumBitrate < bitrate)
+                H264VideoFormat h264Format = destFormat as H264VideoFormat;
+                int qualityBitrate = Ozeki.Media.Video.VideoQualityConverter.ConvertToBitrate(h264Format.Quality, resolution.Width, resolution.Height, framerate);
+                if (bitrate == 0 || qualityBitrate < bitrate)
                 {
-                    bitrate = costumBitrate;
+                    bitrate = qualityBitrate;
                 }
             }
 

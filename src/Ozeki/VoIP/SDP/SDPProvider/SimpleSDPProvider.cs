@@ -285,13 +285,13 @@ namespace Ozeki.VoIP.SDP.SDPProvider
       }
 
       // Stays null when the message has no session-level connection.
-      string connnectionAddress = null;
+      string connectionAddress = null;
       if (message.Connection != null)
       {
-        connnectionAddress = message.Connection.ConnectionAddress.Address;
+        connectionAddress = message.Connection.ConnectionAddress.Address;
       }
       Origin origin = message.Origin.AsOrigin();
-      return new MediaDescription(message.SessionName.Name, origin, connnectionAddress, mediaChannels, atrList);
+      return new MediaDescription(message.SessionName.Name, origin, connectionAddress, mediaChannels, atrList);
     }
 
     private MediaChannelDescription AsMediaChannelDescription(SDPMediaDescription sdpMd)
