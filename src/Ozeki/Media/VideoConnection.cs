@@ -68,9 +68,8 @@ namespace Ozeki.Media
         {
             _source.OnDisconnectedFromDestination(_destination);
             _destination.OnSourceDisconnected(_source);
-            // Removing a new delegate works because delegates compare equal by target and method.
-            _source.MediaFormatChanged -= new System.EventHandler<VoIPEventArgs<VideoFormat>>(Source_MediaFormatChanged);
-            _source.DataSent -= new System.EventHandler<VoIPEventArgs<VideoData>>(SourceDataSent);
+            _source.MediaFormatChanged -= Source_MediaFormatChanged;
+            _source.DataSent -= SourceDataSent;
             LogManager.LogWithCode(_logger, 55005);
         }
     }
