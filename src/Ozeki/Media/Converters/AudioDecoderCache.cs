@@ -60,9 +60,9 @@ namespace Ozeki.Media.Converters
 			// Under the lock, so a Decode adding a decoder finishes first.
 			lock (decoders)
 			{
-				foreach (KeyValuePair<AudioFormat, IAudioDecoder> pair2 in decoders)
+				foreach (KeyValuePair<AudioFormat, IAudioDecoder> pair in decoders)
 				{
-					pair2.Value.Dispose();
+					pair.Value.Dispose();
 				}
 			}
 			base.Dispose(disposing);

@@ -52,8 +52,8 @@ namespace Ozeki.Media.MediaHandlers {
             _leftBuffer = new CircularBufferStream(buffersize * 500);
             _rightBuffer = new CircularBufferStream(buffersize * 500);
 
-            _leftChannel.DataReceived += new EventHandler<AudioData>(_leftChannel_DataReceived);
-            _rightChannel.DataReceived += new EventHandler<AudioData>(_rightChannel_DataReceived);
+            _leftChannel.DataReceived += _leftChannel_DataReceived;
+            _rightChannel.DataReceived += _rightChannel_DataReceived;
             StartTimer();
         }
         
@@ -93,11 +93,11 @@ namespace Ozeki.Media.MediaHandlers {
                 _leftBuffer.Read(leftData, 0, leftData.Length);
                 _rightBuffer.Read(rightData, 0, rightData.Length);
 
-                short[] leftsh = Ozeki.Common.Converters.ToShortArray(leftData);
-                short[] rightsh = Ozeki.Common.Converters.ToShortArray(rightData);
+                short[] leftSamples = Ozeki.Common.Converters.ToShortArray(leftData);
+                short[] rightSamples = Ozeki.Common.Converters.ToShortArray(rightData);
                 // Both arrays come from buffers of equal length, so the right side is never
                 // shorter than the left.
-                short[] data = Interleave(leftsh, rightsh);
+                short[] data = Interleave(leftSamples, rightSamples);
                 byte[] outdata = Ozeki.Common.Converters.ToByteArray(data);
 
                 SendMediaData(new AudioData(_outFormat, outdata, timeStamp));
@@ -110,8 +110,8 @@ namespace Ozeki.Media.MediaHandlers {
         /// <param name="disposing">Indicator of disposing</param>
         protected override void Dispose(bool disposing) {
             StopTimer();
-            _leftChannel.DataReceived -= new EventHandler<AudioData>(_leftChannel_DataReceived);
-            _rightChannel.DataReceived -= new EventHandler<AudioData>(_rightChannel_DataReceived);
+            _leftChannel.DataReceived -= _leftChannel_DataReceived;
+            _rightChannel.DataReceived -= _rightChannel_DataReceived;
             LeftChannel.Dispose();
             RightChannel.Dispose();
             _leftChannel.Dispose();

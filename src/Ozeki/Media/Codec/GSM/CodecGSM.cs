@@ -66,7 +66,7 @@ namespace Ozeki.Media.Codec.GSM
 
         private void AddMagicBits(byte[] encodedData) {
             int lowBits = encodedData[0] & 0xF;
-            int markedBits = lowBits | 0xD0;
+            int markedBits = lowBits | (MAGIC_BITS << 4);
             encodedData[0] = (byte)markedBits;
         }
 
