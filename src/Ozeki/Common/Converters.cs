@@ -19,10 +19,10 @@ namespace Ozeki.Common
         public static short[] ToShortArray(this byte[] array)
         {
             // Two bytes make one sample, so 6 bytes give 3 shorts.
-            var toShortArray = new short[array.Length / 2];
+            var shortArray = new short[array.Length / 2];
             // An odd trailing byte is left out.
-            System.Buffer.BlockCopy(array, 0, toShortArray, 0, toShortArray.Length * 2);
-            return toShortArray;
+            System.Buffer.BlockCopy(array, 0, shortArray, 0, shortArray.Length * 2);
+            return shortArray;
         }
 
         public static float[] ToFloatArray(this byte[] array)

@@ -23,8 +23,8 @@ namespace Ozeki.Common.Logger
             registered = true;
 
             // Both codes pass the event text through unchanged via the single placeholder.
-            LogManager.RegisterLogMessage(LogLevel.Debug, 0, "{0}");
-            LogManager.RegisterLogMessage(LogLevel.Debug, 2, "{0}");
+            LogManager.RegisterLogMessage(LogLevel.Debug, (int)GeneralLogCodes.Debug, "{0}");
+            LogManager.RegisterLogMessage(LogLevel.Debug, (int)GeneralLogCodes.Version, "{0}");
         }
     }
 }

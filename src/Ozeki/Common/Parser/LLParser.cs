@@ -587,9 +587,9 @@ namespace Ozeki.Common.Parser
                 var parsedAtTheMoment = new StringBuilder();
                 // A Stack enumerates newest first, so reversing it yields positions oldest first.
                 // Joining the slices between them rebuilds the consumed text.
-                var history2 = history.Reverse();
+                var oldestFirst = history.Reverse();
                 int previousIdx = 0;
-                foreach (int i in history2)
+                foreach (int i in oldestFirst)
                 {
                     parsedAtTheMoment.Append(Data.Substring(previousIdx, i - previousIdx));
                     previousIdx = i;
