@@ -53,10 +53,10 @@ namespace Ozeki.Media
         public AudioConnection(AudioHandler source, AudioHandler destination, bool convertFormat)
         {
             if (source.MediaFormat == null)
-                throw new MediaException(20011, "Source MediaFormat is null.", null);
+                throw new MediaException((int)MediaExceptions.SourceMediaFormatIsNull, "Source MediaFormat is null.", null);
 
             if (destination.MediaFormat == null)
-                throw new MediaException(20012, "Destination MediaFormat is null.", null);
+                throw new MediaException((int)MediaExceptions.DestinationMediaFormatIsNull, "Destination MediaFormat is null.", null);
 
             this._source = source;
             this._source.MediaFormatChanged += SourceMediaFormatChanged;

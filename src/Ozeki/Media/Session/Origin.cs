@@ -28,7 +28,7 @@ namespace Ozeki.Media.Session
         /// </summary>
         public Origin(string username, string sessionId, string sessionVersion, NetType netType, AddressType addressType, string uri)
         {
-            if (username.Contains(" ")) throw new VoIPException(10017, "Username must not contain spaces.", null);
+            if (username.Contains(" ")) throw new VoIPException((int)VoIPExceptions.UsernameMustNotContainSpaces, "Username must not contain spaces.", null);
 
             Username = username;
             SessionId = sessionId;

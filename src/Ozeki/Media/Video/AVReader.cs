@@ -36,13 +36,13 @@ namespace Ozeki.Media.Video
             if (!File.Exists(filePath))
             {
                 // Checked before the native call so a missing file gives its own error code.
-                throw new MediaException(20017, "File not found. Path: " + filePath, null);
+                throw new MediaException((int)MediaExceptions.FileNotFound, "File not found. Path: " + filePath, null);
             }
 
             var status = NativeAPI.CreateReader(filePath, out instance);
             if (status != Status.Success)
             {
-                throw new MediaException(20018, "Unsupported file format.", null);
+                throw new MediaException((int)MediaExceptions.NotSupportedFileFormat, "Unsupported file format.", null);
             }
 
             AudioStreamInfo audioInfo; 

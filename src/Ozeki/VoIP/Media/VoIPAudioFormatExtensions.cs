@@ -6,25 +6,25 @@ namespace Ozeki.Media.Audio
     internal static class WaveFormatEx
     {
         /// <summary>
-        /// Throws MediaException 0x4E18 on null; otherwise copies the sample rate, bit rate and
+        /// Throws MediaException MediaFormatIsNull on null; otherwise copies the sample rate, bit rate and
         /// channel count into a new WaveFormat.
         /// </summary>
         public static WaveFormat AsWaveFormat(this AudioFormat mediaFormat)
         {
             if (mediaFormat == null)
-                throw new MediaException(0x4E18, "MediaFormat is null.", null);
+                throw new MediaException((int)MediaExceptions.MediaFormatIsNull, "MediaFormat is null.", null);
 
             WaveFormat waveFormat = new WaveFormat(mediaFormat.SampleRate, mediaFormat.BitRate, mediaFormat.Channels);
             return waveFormat;
         }
 
         /// <summary>
-        /// Throws MediaException 0x4E19 on null; packetizationTime is passed through unchanged.
+        /// Throws MediaException WaveFormatIsNull on null; packetizationTime is passed through unchanged.
         /// </summary>
         public static AudioFormat AsVoIPMediaFormat(this Ozeki.Media.Audio.Waveform.Formats.WaveFormat waveFormat, int packetizationTime)
         {
             if (waveFormat == null)
-                throw new MediaException(0x4E19, "WaveFormat is null.", null);
+                throw new MediaException((int)MediaExceptions.WaveFormatIsNull, "WaveFormat is null.", null);
 
             return new AudioFormat((int)waveFormat.SampleRate, (int)waveFormat.Channels, (int)waveFormat.BitsPerSample, packetizationTime);
         }
