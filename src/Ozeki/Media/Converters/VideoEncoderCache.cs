@@ -49,11 +49,11 @@ namespace Ozeki.Media.Converters
 			if (Interlocked.Exchange(ref disposed, 1) != 0)
 				return;
 
-			foreach (var pair in encoders.Values)
+			foreach (var formatEncoders in encoders.Values)
 			{
-				foreach (var pair2 in pair.Values)
+				foreach (var encoder in formatEncoders.Values)
 				{
-					pair2.Dispose();
+					encoder.Dispose();
 				}
 			}
 			base.Dispose(disposing);

@@ -9,7 +9,7 @@ namespace Ozeki.Media.MediaHandlers
         private MotionDetectorImpl _detector;
 
         // The data that are meant to send after motion detection
-        private VideoData _myVideoData;
+        private VideoData _processedVideoData;
 
         // it represents when the data should be processed
         private int _counter;
@@ -30,7 +30,7 @@ namespace Ozeki.Media.MediaHandlers
         private bool _checkedFirst;
 
         // The results of the processed pictures
-        private byte[] _myData;
+        private byte[] _processedImage;
 
         #region Public properties 
 
@@ -198,14 +198,14 @@ namespace Ozeki.Media.MediaHandlers
             try
             {
                 // May return the input array itself when changes are below the threshold.
-                _myData = _detector.PostprocessInputImage(data.Data, _width, _height);
+                _processedImage = _detector.PostprocessInputImage(data.Data, _width, _height);
                 // Format fields are copied across and the original timestamp is kept.
-                _myVideoData = new VideoData(new VideoFormat(data.Format.CodecType,
+                _processedVideoData = new VideoData(new VideoFormat(data.Format.CodecType,
                                                              data.Format.MaxFramerate,
                                                              data.Format.Resolution,
                                                              data.Format.MaxBitrate),
-                                             _myData, data.Timestamp);
-                SendData(_myVideoData);
+                                             _processedImage, data.Timestamp);
+                SendData(_processedVideoData);
             }
             catch (Exception)
             {
@@ -230,9 +230,9 @@ namespace Ozeki.Media.MediaHandlers
         // The method invokes the DetectionError event of MotionDetector object.
         private void OnDetectionError()
         {
-            EventHandler OnDetectionErrorEvent = DetectionError;
-            if (OnDetectionErrorEvent != null)
-                OnDetectionErrorEvent(this, EventArgs.Empty);
+            EventHandler detectionError = DetectionError;
+            if (detectionError != null)
+                detectionError(this, EventArgs.Empty);
         }
     }
 }

@@ -249,7 +249,7 @@ namespace Ozeki.Media.MediaHandlers
         }
 
         // Analyzing  the image for detecting motion.
-        private void Worker(int fW, int fH, int len)
+        private void Worker(int fWidth, int fHeight, int len)
         {
             try
             {
@@ -308,50 +308,50 @@ namespace Ozeki.Media.MediaHandlers
                 }
 
                 // Make all pixels with neighbors
-                for (int i = 0; i < fH; i++)
+                for (int i = 0; i < fHeight; i++)
                 {
-                    for (int j = 0; j < fW; j++)
+                    for (int j = 0; j < fWidth; j++)
                     {
-                        int cell = i * fW + j;
+                        int cell = i * fWidth + j;
                         // Dilation reads the undilated mask and writes a separate array, so each
                         // mark spreads exactly one cell in all eight directions instead of
                         // cascading.
-                        int dioSum = _currentFrame[cell];
+                        int dilationSum = _currentFrame[cell];
                         if (j > 0)
                         {
-                            dioSum += _currentFrame[cell - 1];
+                            dilationSum += _currentFrame[cell - 1];
                             if (i > 0)
                             {
-                                dioSum += _currentFrame[cell - fW - 1];
+                                dilationSum += _currentFrame[cell - fWidth - 1];
                             }
-                            if (i < fH - 1)
+                            if (i < fHeight - 1)
                             {
-                                dioSum += _currentFrame[cell + fW - 1];
+                                dilationSum += _currentFrame[cell + fWidth - 1];
                             }
                         }
-                        if (j < fW - 1)
+                        if (j < fWidth - 1)
                         {
-                            dioSum += _currentFrame[cell + 1];
+                            dilationSum += _currentFrame[cell + 1];
                             if (i > 0)
                             {
-                                dioSum += _currentFrame[cell - fW + 1];
+                                dilationSum += _currentFrame[cell - fWidth + 1];
                             }
-                            if (i < fH - 1)
+                            if (i < fHeight - 1)
                             {
-                                dioSum += _currentFrame[cell + fW + 1];
+                                dilationSum += _currentFrame[cell + fWidth + 1];
                             }
                         }
                         if (i > 0)
                         {
-                            dioSum += _currentFrame[cell - fW];
+                            dilationSum += _currentFrame[cell - fWidth];
                         }
-                        if (i < fH - 1)
+                        if (i < fHeight - 1)
                         {
-                            dioSum += _currentFrame[cell + fW];
+                            dilationSum += _currentFrame[cell + fWidth];
                         }
                         // At most nine 255 values are summed, well within int; any marked
                         // neighbour marks the cell.
-                        _currentFrameDilatated[cell] = (dioSum != 0) ? ((byte)255) : ((byte)0);
+                        _currentFrameDilatated[cell] = (dilationSum != 0) ? ((byte)255) : ((byte)0);
                     }
                 }
             }

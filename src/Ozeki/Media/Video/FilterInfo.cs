@@ -28,9 +28,9 @@ namespace Ozeki.Media.Video
             // A cast to FilterInfo throws for any other non-null type, so only null reaches the
             // check below and sorts this instance after it. Names are compared with the current
             // culture.
-            FilterInfo querypac = (FilterInfo)value;
-            if (querypac == null) return 1;
-            return this.Name.CompareTo(querypac.Name);
+            FilterInfo other = (FilterInfo)value;
+            if (other == null) return 1;
+            return this.Name.CompareTo(other.Name);
         }
     }
 }

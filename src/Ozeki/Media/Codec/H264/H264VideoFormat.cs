@@ -77,8 +77,8 @@ namespace Ozeki.Media.Codec.H264
             // Picks the highest table level not above the requested one, so an in-between value
             // such as 25 falls back to level 22's limits; a level below 10 matches nothing and
             // leaves zero limits unfilled.
-            H264LevelProps H264Setup = levelProps.Where(p => p.Level <= level).OrderByDescending(o => o.Level).FirstOrDefault();
-            if (H264Setup != null)
+            H264LevelProps levelSetup = levelProps.Where(p => p.Level <= level).OrderByDescending(o => o.Level).FirstOrDefault();
+            if (levelSetup != null)
             {
                 // A zero argument means "use the level's limit"; the table holds bitrates in
                 // thousands, so level 30 Baseline gives 10000 * 1000 = 10,000,000.
@@ -87,16 +87,16 @@ namespace Ozeki.Media.Codec.H264
                     // Relies on the enum order of H264Profile: profiles up to Extended take the
                     // base limit, those up to High the High limit, the rest the High10 limit.
                     if (profile <= H264Profile.Extended)
-                        tmpMaxBitrate = H264Setup.MaxBitrateBase * 1000;
+                        tmpMaxBitrate = levelSetup.MaxBitrateBase * 1000;
                     else if (profile <= H264Profile.High)
-                        tmpMaxBitrate = H264Setup.MaxBitrateHigh * 1000;
+                        tmpMaxBitrate = levelSetup.MaxBitrateHigh * 1000;
                     else
-                        tmpMaxBitrate = H264Setup.MaxBitrateHigh10 * 1000;
+                        tmpMaxBitrate = levelSetup.MaxBitrateHigh10 * 1000;
                 }
                 if (tmpMaxFrameSize == 0)
-                    tmpMaxFrameSize = H264Setup.MaxFrameSize;
+                    tmpMaxFrameSize = levelSetup.MaxFrameSize;
                 if (tmpMaxDecodingSpeed == 0)
-                    tmpMaxDecodingSpeed = H264Setup.MaxDecodingSpeed;
+                    tmpMaxDecodingSpeed = levelSetup.MaxDecodingSpeed;
             }
 
             List<VideoFormat> additionalFormats = new List<VideoFormat>();
