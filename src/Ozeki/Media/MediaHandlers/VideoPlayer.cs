@@ -22,9 +22,9 @@ namespace Ozeki.Media.MediaHandlers
 
 		public event EventHandler Stopped;
 
-		public void Init(AVReader aVReader)
+		public void Init(AVReader avReader)
 		{
-			this.avReader = aVReader;
+			this.avReader = avReader;
 
 			IsInitialized = true;
 			IsPaused = false;
@@ -32,7 +32,7 @@ namespace Ozeki.Media.MediaHandlers
 			this.sync = new object();
 			
 			fpsTimer = new FPSTimer(this.avReader.VideoFormat.MaxFramerate);
-			fpsTimer.Tick += new EventHandler(fpsTimer_Tick);
+			fpsTimer.Tick += fpsTimer_Tick;
 		}
 
 		public void Start()

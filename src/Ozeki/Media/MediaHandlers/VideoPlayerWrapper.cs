@@ -52,7 +52,7 @@ namespace Ozeki.Media.MediaHandlers
 			}
 		}
 
-		public void Init(AVReader initAVReader)
+		public void Init(AVReader avReader)
 		{
 			lock (sync)
 			{
@@ -61,9 +61,9 @@ namespace Ozeki.Media.MediaHandlers
 				Dispose();
 				this.InnerVideoPlayer = new VideoPlayer();
 
-				this.InnerVideoPlayer.Stopped += new EventHandler(InnerVideoPlayer_Stopped);
+				this.InnerVideoPlayer.Stopped += InnerVideoPlayer_Stopped;
 
-				this.InnerVideoPlayer.Init(initAVReader);
+				this.InnerVideoPlayer.Init(avReader);
 
 				this.connector.Connect(InnerVideoPlayer, this);
 			}
@@ -103,7 +103,7 @@ namespace Ozeki.Media.MediaHandlers
 
 			// The handler and connection are removed before disposal, so the disposed player no
 			// longer raises Stopped or sends frames here.
-			this.InnerVideoPlayer.Stopped -= new EventHandler(InnerVideoPlayer_Stopped);
+			this.InnerVideoPlayer.Stopped -= InnerVideoPlayer_Stopped;
 
 			this.connector.Disconnect(InnerVideoPlayer, this);
 

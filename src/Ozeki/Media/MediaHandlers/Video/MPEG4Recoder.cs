@@ -42,8 +42,8 @@ namespace Ozeki.Media.MediaHandlers.Video
             audioRecorder = new MPEG4AudioRecorder();
             videoRecorder = new MPEG4VideoRecorder();
 
-            audioRecorder.AudioDataReceived += new EventHandler<Ozeki.VoIP.VoIPEventArgs<AudioData>>(audioRecorder_AudioDataReceived);
-            videoRecorder.VideoDataReceived += new EventHandler<Ozeki.VoIP.VoIPEventArgs<VideoData>>(videoRecorder_VideoDataReceived);
+            audioRecorder.AudioDataReceived += audioRecorder_AudioDataReceived;
+            videoRecorder.VideoDataReceived += videoRecorder_VideoDataReceived;
         }
 
         ~MPEG4Recoder()
