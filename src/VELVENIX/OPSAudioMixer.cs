@@ -43,11 +43,10 @@ namespace VELVENIX
         {
             lock (sync)
             {
-                int ConnectedHandlerCount_local;
-                // The new count is captured inside the lock, so each caller gets the value its own
-                // increment produced.
-                ConnectedHandlerCount = ConnectedHandlerCount_local = ConnectedHandlerCount + 1;
-                return ConnectedHandlerCount_local;
+                // Read back inside the lock, so each caller gets the value its own increment
+                // produced.
+                ConnectedHandlerCount++;
+                return ConnectedHandlerCount;
             }
         }
 

@@ -12,19 +12,18 @@ namespace VELVENIX
         {
             using (MemoryStream memoryStream = new MemoryStream())
             {
-                using (BinaryWriter bw = new BinaryWriter(memoryStream))
+                using (BinaryWriter writer = new BinaryWriter(memoryStream))
                 {
-                    // Throws InvalidCastException if the frame's format is not a VideoFormat.
-                    VideoFormat mediaFormat = (VideoFormat)videoData.Format;
+                    VideoFormat mediaFormat = videoData.Format;
                     // The receiver must read width, height, frame rate and timestamp in this
                     // order.
-                    bw.Write(mediaFormat.Width);
-                    bw.Write(mediaFormat.Height);
-                    bw.Write(mediaFormat.MaxFramerate);
-                    bw.Write(videoData.Timestamp);
+                    writer.Write(mediaFormat.Width);
+                    writer.Write(mediaFormat.Height);
+                    writer.Write(mediaFormat.MaxFramerate);
+                    writer.Write(videoData.Timestamp);
                     // The frame bytes are written without a length prefix, so they run to the end
                     // of the buffer.
-                    bw.Write(videoData.Data);
+                    writer.Write(videoData.Data);
 
                     return memoryStream.ToArray();
                 }
